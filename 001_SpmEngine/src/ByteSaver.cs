@@ -1,0 +1,78 @@
+using System;
+using System.Text;
+using System.Data.SqlTypes;
+
+namespace SpmEngine
+{
+    /// <summary>
+    /// Поддержка сравнения для байтового массива, а также методов для поддержки использования значений как CollectionBase value.
+    /// </summary>
+    public class ByteSaver : IComparable
+    {
+        byte[] _Bytes;
+
+
+        /// <summary>
+        /// Pass the byte array to the class for comparison.
+        /// </summary>
+        /// <param name="bytes">Source array.</param>
+        public ByteSaver(byte[] bytes)
+        {
+            _Bytes = bytes;
+        }
+
+        /// <summary>
+        /// Comparison uses SqlBinary ordering. Any argument that is neither a ByteSaver nor a byte
+        /// array compares as equal, and returns 0.
+        /// </summary>
+        public int CompareTo(object obj)
+        {
+            byte[] left;
+            if (obj is ByteSaver)
+            {
+                left = ((ByteSaver)obj)._Bytes;
+            }
+            else
+            {
+                if (obj is byte[])
+                {
+                    left = (byte[])obj;
+                }
+                else
+                {
+                    return 0;
+                }
+            }
+
+            SqlBinary right = new SqlBinary(this._Bytes);
+            SqlBinary сopy = new SqlBinary(left);
+            return right.CompareTo(сopy);
+        }
+
+        /// <summary>
+        /// Writes the bytes as uppercase hex with a 0x prefix. Example: {1, 171} gives "0x01AB".
+        /// </summary>
+        public override string ToString()
+        {
+            StringBuilder sb = GenOptions.Inst.GetStringBuilder();
+            string res;
+            try
+            {
+                sb.Append("0x");
+                foreach (byte current in _Bytes)
+                {
+                    sb.Append(current.ToString("X2"));
+                }
+
+                res = sb.ToString();
+            }
+            finally
+            {
+                // The pooled builder is returned to the pool even if formatting throws.
+                GenOptions.Inst.ReleaseStringBuilder(sb);
+            }
+
+            return res;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Forms;
+using YoLib;
+using System.Data.SqlClient;
+
+namespace SpmGuiExe
+{
+	/// <summary>
+	/// Which adjacent partition is meant.
+	/// </summary>
+	enum Neighbor
+	{
+		Upper,
+		Lower
+	}
+}

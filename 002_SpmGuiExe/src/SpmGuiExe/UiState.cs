@@ -1,0 +1,16 @@
+using System.Windows.Forms;
+using YoLib;
+using System.Data.SqlClient;
+
+namespace SpmGuiExe
+{
+	/// <summary>
+	/// Connection state used to drive the UI.
+	/// </summary>
+	internal enum UiState
+	{
+		Unknown,
+		Connected,
+		DisConnected
+	}
+}
