@@ -72,7 +72,7 @@ namespace SpmEngine
 			Operator.Commands.Add(string.Format("Bulk copy to {0}: {1}", Destination.FullName, SelectScript));
 
 			SqlConnection connection = Operator.Db.Connection;
-			string connectionString = connection.ConnectionString;
+			string connectionString = Operator.Db.ConnectionString;
 
 			try
 			{

@@ -106,6 +106,11 @@ namespace SpmEngine
 				return adapter.Connection;
 			}
 		}
+
+		internal string ConnectionString
+		{
+			get { return adapter == null ? null : adapter.ConnectionString; }
+		}
 		#endregion
 
 		#region old part
@@ -156,8 +161,8 @@ namespace SpmEngine
 			return success;
 		}
 		/// <summary>
-		/// ForeignKeys is not cleared here, so each call of RetrieveInfo appends another copy of
-		/// every key to the list.
+		/// Empties every collection that RetrieveInfo fills, so a refresh does not add a second
+		/// copy of any object.
 		/// </summary>
 		void ClearDatabase()
 		{
@@ -165,6 +170,7 @@ namespace SpmEngine
 			this.Schemes.Clear();
 			this.Functions.Clear();
 			this.Filegroups.Clear();
+			this.ForeignKeys.Clear();
 		}
 
 		public void RetrieveCollations()

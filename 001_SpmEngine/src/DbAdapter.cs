@@ -9,11 +9,17 @@ namespace SpmEngine
     internal class DbAdapter
     {
         public readonly SqlConnection Connection;
+        /// <summary>
+        /// The connection string with the login; Connection.ConnectionString loses the password
+        /// once open.
+        /// </summary>
+        public readonly string ConnectionString;
         private SqlCommand _Command;
         private bool CommandAborted;
         public DbAdapter(ConnectInfo ci)
         {
             Connection = new SqlConnection(ci.ConnectionString);
+            ConnectionString = ci.ConnectionString;
         }
         public SqlErrorInfo Open()
         {

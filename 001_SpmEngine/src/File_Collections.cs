@@ -57,7 +57,7 @@ namespace SpmEngine {
 
     internal PartitionFunction(string name, BoundarySide boundarySide, SqlDataType type): this(name, boundarySide, new DbColumn(string.Empty, type, 0)) {
     }
-    internal PartitionFunction(string name, BoundarySide boundarySide, SqlDataType type, short length): this(name, boundarySide, new DbColumn(string.Empty, type, length)) {
+    internal PartitionFunction(string name, BoundarySide boundarySide, SqlDataType type, short length): this(name, boundarySide, new DbColumn(string.Empty, type, DbColumn.CharLength(type, length))) {
     }
 
     public PartitionFunction(string name, BoundarySide boundarySide, DbColumn column): base(name) {
@@ -122,7 +122,7 @@ namespace SpmEngine {
       object lowerBound = GetBoundForPartition(partitionID, true);
       object upperBound = GetBoundForPartition(partitionID, false);
 
-      FormatType format = forScript? FormatType.Script: FormatType.DataType;
+      FormatType format = forScript? FormatType.Script: FormatType.Display;
 
       string res = string.Empty;
 

@@ -138,7 +138,7 @@ namespace SpmEngine
             {
                 // The lower bound belongs to this partition only for RIGHT functions, so LEFT uses
                 // a strict "<". Example: RIGHT bound 100 gives "100 <= [id]".
-                string op = (Function.BoundarySide == SpmEngine.Operators.BoundaryValuesOperation.Left) ? " < " : " <= ";
+                string op = (Function.BoundarySide == BoundarySide.Left) ? " < " : " <= ";
                 string sColumn;
                 if (quoted) sColumn = GenOptions.Inst.FormatID(column);
                 else sColumn = column;
@@ -162,7 +162,7 @@ namespace SpmEngine
             {
                 // The upper bound belongs to this partition only for LEFT functions, so LEFT uses
                 // "<=" and RIGHT uses "<".
-                string op = (Function.BoundarySide == SpmEngine.Operators.BoundaryValuesOperation.Left) ? " <= " : " < ";
+                string op = (Function.BoundarySide == BoundarySide.Left) ? " <= " : " < ";
                 string sColumn;
                 if (quoted) sColumn = GenOptions.Inst.FormatID(column);
                 else sColumn = column;

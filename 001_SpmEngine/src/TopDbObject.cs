@@ -1,4 +1,5 @@
 namespace SpmEngine {
+    using System;
     using System.Data;
     using System.Data.SqlClient;
 
@@ -12,19 +13,40 @@ namespace SpmEngine {
         SplitRange,
         ChangeFg,
         DropBound,
-        CreateTemplate
+        CreateTemplate,
+        // Other spellings of the members above, used by the GUI; each equals the member Text
+        // switches on.
+        PartitionSwitchIn = SwitchIn,
+        PartitionSwitchOff = SwitchOff,
+        ChangeFileGroup = ChangeFg,
+        ChangeFilegroup = ChangeFg,
+        DropBoundary = DropBound,
+        CreateStagingTable = CreateTemplate
     }
     public enum FormatType {
         Script,
         Display,
-        Input
+        Input,
+        // Other spellings: text shown to the user is Display, SQL literal text is Script.
+        Inner = Display,
+        SoftwareType = Display,
+        USER = Display,
+        FullDateTime = Display,
+        SqlView = Script
     }
 
     public enum OperationState {
         Wait,
         InProgress,
         Success,
-        Fail
+        Fail,
+        // The GUI's spellings. Its progress list shows image (state - Ready): arrow for the step
+        // in progress, check for a finished step, cross for a failed one; a step not started
+        // (Wait) shows none.
+        Ready = InProgress,
+        Started = InProgress,
+        Completed = Success,
+        Failed = Fail
     }
 
     /// <summary>
@@ -39,5 +61,33 @@ namespace SpmEngine {
         Suspect,
         Emergency,
         Offline
+    }
+
+    /// <summary>
+    /// A named top-level object of the database (table, function, scheme, filegroup). Objects
+    /// sort and show by FullName.
+    /// </summary>
+    public abstract class TopDbObject : DbObject, IComparable {
+        protected TopDbObject(string name)
+            : base(name) {
+        }
+
+        public virtual string FullName {
+            get { return this.Name; }
+        }
+
+        public abstract string DbType { get; }
+        public abstract string CreationScript { get; }
+        public abstract string DropScript { get; }
+
+        public int CompareTo(object obj) {
+            TopDbObject other = obj as TopDbObject;
+            if (other == null) return 1;
+            return string.Compare(this.FullName, other.FullName, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public override string ToString() {
+            return this.FullName;
+        }
     }
 }

@@ -56,9 +56,9 @@ namespace SpmEngine.Operators
 			}
 
 			WorkScheme = new PartitionScheme(fName, WorkFunction);
-			// With RIGHT the new bound's lower partition goes to the table's own filegroup; with
-			// LEFT the upper one does.
-			if (P.Function.BoundarySide == PartitionFunction.PartitionRangeType.Right)
+			// With LEFT the new bound's lower partition goes to the table's own filegroup; with
+			// RIGHT the upper one does.
+			if (P.Function.BoundarySide == BoundarySide.Left)
 			{
 				WorkScheme.Filegroups.Add(P.Table.Space.Name);
 				WorkScheme.Filegroups.Add(P.Scheme.Filegroups[P.Scheme.Filegroups.Count - 1]);
@@ -91,9 +91,9 @@ namespace SpmEngine.Operators
 			if (!P.ExecuteScriptNonQuery(script))
 				return false;
 
-			// The whole unpartitioned table is switched into partition 1 for RIGHT or 2 for LEFT,
+			// The whole unpartitioned table is switched into partition 1 for LEFT or 2 for RIGHT,
 			// which is the side holding the table's filegroup.
-			if(!P.SwitchAllData(P.currentTable, P.Function.BoundarySide == PartitionFunction.PartitionRangeType.Right?1:2))
+			if(!P.SwitchAllData(P.currentTable, P.Function.BoundarySide == BoundarySide.Left?1:2))
 				return false;
 			
 			script = P.Table.DropScript;
@@ -123,8 +123,8 @@ namespace SpmEngine.Operators
 			int i, max;
 
 			// Splits must keep each new partition on the filegroup the real scheme gives it, so
-			// RIGHT walks upward and LEFT walks downward.
-			if (P.Function.BoundarySide == PartitionFunction.PartitionRangeType.Right)
+			// LEFT walks upward and RIGHT walks downward.
+			if (P.Function.BoundarySide == BoundarySide.Left)
 			{
 				max = P.Function.Bounds.Count - 1;
 				for (i = 0; i <= max; i++)

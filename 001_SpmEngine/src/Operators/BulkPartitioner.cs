@@ -5,24 +5,6 @@ using System.Data.SqlClient;
 
 namespace SpmEngine.Operators
 {
-	#region PartitionerEvent enum		
-	public enum PartitionerEvent
-	{
-		None,
-		Syncronizing,
-		SwitchingTable,
-		Copying,
-		Removing,
-		Creating,
-		SplittingPartition,
-		SplitFinishing,
-		Finishing,
-		Complete,
-		Failed,
-		Preparing
-	}
-	#endregion	
-
 	#region PartitionerEventArgs
 
 	public class PartitionerEventArgs : EventArgs
@@ -405,7 +387,7 @@ namespace SpmEngine.Operators
 		private string SelectLimits(DbColumn column)
 		{
 			LimitType limit;
-			if (Function.BoundarySide == PartitionFunction.PartitionRangeType.Right)
+			if (Function.BoundarySide == BoundarySide.Left)
 			{
 				limit = LimitType.Max;	
 			}

@@ -112,7 +112,7 @@ namespace SpmEngine.Operators
             // Runs before either algorithm so the shared preparation happens once per move.
             PrepareToOperation();
             //если перемещаем крайнюю секцию, то срезать гранулы не надо.
-            bool bSpecial = PartitionID == ((Function.BoundarySide == BoundaryValuesOperation.Left) ? Function.Bounds.Count : 0);
+            bool bSpecial = PartitionID == ((Function.BoundarySide == BoundarySide.Left) ? Function.Bounds.Count : 0);
             if (bSpecial) ChangeFileGroupBody2();
             else ChangeFileGroupBody();
         }
@@ -258,7 +258,7 @@ namespace SpmEngine.Operators
             // The boundary to merge and re-split is the one that belongs to this partition. For
             // LEFT it is its upper bound Bounds[PartitionID]; for RIGHT it is its lower bound
             // Bounds[PartitionID-1]. Example: RIGHT with PartitionID 2 uses Bounds[1].
-            if (Function.BoundarySide == BoundaryValuesOperation.Left) oBoudn = Function.Bounds[PartitionID];
+            if (Function.BoundarySide == BoundarySide.Left) oBoudn = Function.Bounds[PartitionID];
             else oBoudn = Function.Bounds[PartitionID - 1];
             S = Function.MergeScript(oBoudn);
             if (!ExecuteScriptNonQuery(S)) return false;

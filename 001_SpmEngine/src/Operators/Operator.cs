@@ -6,7 +6,12 @@ namespace SpmEngine.Operators {
     /// <summary>
     /// State of an operator.
     /// </summary>
-    public enum OperatorState { Idle, CanNotAborted, CanAborted }
+    public enum OperatorState { Idle, CanNotAborted, CanAborted,
+        /// <summary>
+        /// The GUI's names: Active is a running operation it may cancel; Created is one that runs
+        /// but cannot be stopped now, so the form waits.
+        /// </summary>
+        Active = CanAborted, Created = CanNotAborted }
 
     /// <summary>
     /// Provides the event, the delegate and the sequence of the PartitionerEventHandler events.
@@ -27,6 +32,13 @@ namespace SpmEngine.Operators {
         /// Set apart from the ordered stages so that new stages can be added before it without
         /// changing its value.
         /// </summary>
-        Unknown = 101
+        Unknown = 101,
+        // The GUI's spellings: its progress rows are indexed by these values.
+        PartitioningStart = Preparing,
+        DataTransfer = Copying,
+        CreateIndexes = IndexCreating,
+        PartitioningFinish = Finishing,
+        PartitionComplete = Complete,
+        Done = Unknown
     }
 }

@@ -10,6 +10,7 @@ namespace SpmGuiExe
 	{
 		None,
 		Partition,
-		Bound
+		Bound,
+		Other
 	}
 }

@@ -9,7 +9,7 @@ using System.Data;
 
 using SpmEngine;
 using SpmEngine.Operators;
-using Painting;
+using static SpmGuiExe.Painting;
 
 namespace SpmGuiExe
 {

@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using SpmEngine;
 using SpmEngine.Operators;
-using SpmGuiExe.CommonUI;
+using CommonUI;
 
 namespace SpmGuiExe {
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using YoLib;
 using System.Data.SqlClient;
 
 namespace SpmGuiExe

@@ -48,7 +48,7 @@ namespace SpmGuiExe
 			// try to get the default browser from the registry
 			// http\shell\open\command
 			if (browser == null) {
-				RegistryKey hkey = Registry.ClassesRoot.OpenSubKey("\\http\\shell\\open\\command");
+				RegistryKey hkey = Registry.ClassesRoot.OpenSubKey("http\\shell\\open\\command");
 				// The default value of the key gives the browser command line, possibly quoted and
 				// with arguments.
 				browser = (string)hkey.GetValue(string.Empty, string.Empty);

@@ -15,7 +15,7 @@ using SpmEngine;
 using TeldeRix;
 
 using SpmGuiExe.Forms;
-using SpmGuiExe.CommonUI;
+using CommonUI;
 
 namespace SpmGuiExe.Activation
 {

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The GUI classes are internal; the test assembly drives them directly.
+[assembly: InternalsVisibleTo("SpmGuiExe.Tests")]
