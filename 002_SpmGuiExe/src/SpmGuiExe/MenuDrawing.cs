@@ -145,8 +145,8 @@ namespace SpmGuiExe
     public void MeasureItem(object sender, MeasureItemEventArgs e)
     {
       MenuItem item = (MenuItem)sender;
-      // The width holds the caption and shortcut text only; the icon column and gap are not added.
-      int width = MeasureItemShortcut(item, e.Graphics);
+      // The width holds the icon column, the caption and the 45 pixels where the shortcut starts.
+      int width = TEXT_INDENT + Math.Max(MeasureItemShortcut(item, e.Graphics), 50);
       width += MeasureItemString(item, e.Graphics);
       e.ItemHeight = 20;
       e.ItemWidth = width;

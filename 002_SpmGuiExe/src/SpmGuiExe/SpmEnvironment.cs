@@ -81,8 +81,10 @@ namespace SpmGuiExe {
             // Не получилось подключиться
             if (sei != null) {
                 SqlErrorForm.Show(P, sei, string.Empty);
+                UiStater.State = UiState.DisConnected;
                 return;
             }
+            ConnectForm.SaveServer(ci);
 
             // Получаем необходимую информацию
             if (!Db.RetrieveInfo()) {

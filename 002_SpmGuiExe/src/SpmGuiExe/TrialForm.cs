@@ -54,6 +54,7 @@ namespace SpmGuiExe
 			buttonContinue.Visible = Days > 0;
 			buttonContinue.Enabled = Days > 0;
 			AcceptButton = (Days > 0) ? buttonContinue : buttonBuy;
+			ActiveControl = (Control)AcceptButton;
 			CancelButton = buttonClose;
 
 			buttonBuy.Click += new EventHandler(buttonBuy_Click);

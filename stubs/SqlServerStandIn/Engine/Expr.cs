@@ -506,13 +506,26 @@ namespace SqlServerStandIn.Engine
                     if (b.Op == "+" || b.Op == "-" || b.Op == "*" || b.Op == "/" || b.Op == "%")
                     {
                         var l = TypeOf(b.L, x); var r = TypeOf(b.R, x);
-                        return Rank(l) >= Rank(r) ? l : r;
+                        var t = Rank(l) >= Rank(r) ? l : r;
+                        if (t.Name != "decimal" && t.Name != "numeric") return t;
+                        // decimal result precision and scale, as SQL Server derives them
+                        int p1 = Prec(l), s1 = l.IsDecimal ? l.Scale : 0, p2 = Prec(r), s2 = r.IsDecimal ? r.Scale : 0, p, sc;
+                        if (b.Op == "*") { p = p1 + p2 + 1; sc = s1 + s2; }
+                        else if (b.Op == "/") { sc = Math.Max(6, s1 + p2 + 1); p = p1 - s1 + s2 + sc; }
+                        else { sc = Math.Max(s1, s2); p = Math.Max(p1 - s1, p2 - s2) + sc + 1; }
+                        return SqlType.Make(t.Name, Math.Min(38, p), Math.Min(sc, Math.Min(38, p)));
                     }
                     return SqlType.Of("bit");
                 case ConvertE cv: return cv.T;
                 case Call f: return Functions.TypeOf(f, x);
             }
             return SqlType.Of("bit");
+        }
+
+        static int Prec(SqlType t)
+        {
+            switch (t.Name) { case "tinyint": return 3; case "smallint": return 5; case "int": return 10; case "bigint": return 19; case "bit": return 1; }
+            return t.Precision;
         }
 
         static int Rank(SqlType t)
