@@ -396,11 +396,14 @@ namespace SqlServerStandIn.Engine
                 if (a.Nullable != b.Nullable)
                     throw new SqlErr(4946, string.Format("ALTER TABLE SWITCH statement failed because column '{0}' does not have the same nullability attribute in tables '{1}' and '{2}'.", a.Name, sn, tn));
             }
-            // indexes
-            foreach (var pair in new[] { new[] { tgt, src }, new[] { src, tgt } })
-                foreach (var ix in pair[0].Indexes.Where(i => !i.Disabled))
-                    if (!pair[1].Indexes.Any(o => !o.Disabled && SameIndex(ix, o, src.PartCol, tgt.PartCol)))
-                        throw new SqlErr(4947, string.Format("ALTER TABLE SWITCH statement failed. There is no identical index in source table '{0}' for the index '{1}' in target table '{2}' .", pair[0] == tgt ? sn : tn, ix.Name, pair[0] == tgt ? tn : sn));
+            // indexes: every enabled index of the target needs its twin in the source, and both
+            // need the same clustered index
+            foreach (var ix in tgt.Indexes.Where(i => !i.Disabled))
+                if (!src.Indexes.Any(o => !o.Disabled && SameIndex(ix, o, src.PartCol, tgt.PartCol)))
+                    throw new SqlErr(4947, string.Format("ALTER TABLE SWITCH statement failed. There is no identical index in source table '{0}' for the index '{1}' in target table '{2}' .", sn, ix.Name, tn));
+            var scl = src.Clustered;
+            if (scl != null && !tgt.Indexes.Any(o => !o.Disabled && SameIndex(scl, o, src.PartCol, tgt.PartCol)))
+                throw new SqlErr(4913, string.Format("ALTER TABLE SWITCH statement failed. Source table '{0}' has a clustered index '{1}' while the target table '{2}' does not have an identical clustered index.", sn, scl.Name, tn));
             // target must be empty
             if (tgt.Parts[ti].Count > 0)
             {

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 
 namespace SqlServerStandIn.Engine
@@ -146,7 +147,7 @@ namespace SqlServerStandIn.Engine
         static readonly HashSet<string> StartWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
             "SELECT", "INSERT", "DELETE", "UPDATE", "CREATE", "ALTER", "DROP", "SET", "BEGIN", "COMMIT", "ROLLBACK",
-            "IF", "EXEC", "EXECUTE", "DECLARE", "PRINT", "USE", "TRUNCATE", "WHILE", "RETURN", "GRANT", "SAVE", "MERGE",
+            "IF", "EXEC", "EXECUTE", "DECLARE", "PRINT", "USE", "TRUNCATE", "WHILE", "RETURN", "GRANT", "SAVE",
         };
 
         /// <summary>Splits a batch into statements: at ';' and at a statement keyword outside parentheses.
@@ -184,7 +185,10 @@ namespace SqlServerStandIn.Engine
             if (t.Is("SET") && cur[0].Is("ALTER") && cur.Count > 1 && cur[1].Is("DATABASE") && !cur.Exists(x => x.Is("SET"))) return true;
             if (t.Is("SET") && cur[0].Is("UPDATE") && !cur.Exists(x => x.Is("SET"))) return true;
             if (t.Is("SELECT") && cur[0].Is("INSERT") && !(cur.Count > 1 && cur[1].Is("BULK")) && !cur.Exists(x => x.Is("VALUES"))) return true;
-            if ((t.Is("TRANSACTION") || t.Is("TRAN")) && (prev.Is("BEGIN") || prev.Is("COMMIT") || prev.Is("ROLLBACK"))) return true;
+            if (t.Is("IF") && cur[0].Is("DROP") && cur.Count == 2) return true;
+            // ALTER TABLE <name> [WITH CHECK|NOCHECK] DROP … / ALTER COLUMN …
+            if ((t.Is("DROP") || t.Is("ALTER")) && cur.Count > 2 && cur[0].Is("ALTER") && cur[1].Is("TABLE")
+                && cur.Skip(2).All(x => x.IsName || x.IsOp(".") || x.Is("WITH") || x.Is("CHECK") || x.Is("NOCHECK"))) return true;
             return false;
         }
     }

@@ -97,6 +97,7 @@ namespace SqlServerStandIn.Engine
             }
             if (c.T.Any(t => t.Is("INTO"))) throw NotHandled(c);
             var q = SelectParser.Parse(c);
+            if (q.Join) throw NotHandled(c);
             if (!c.AtEnd) throw c.Syntax();
             var rows = SelectRunner.Rows(q, s);
             if (rows == null) return;
