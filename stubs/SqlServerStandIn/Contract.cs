@@ -52,7 +52,7 @@ namespace SqlServerStandIn
         public RowCount(long count) { Count = count; }
     }
 
-    /// <summary>A server error (ERROR token). The batch stops after it unless Continue is set.</summary>
+    /// <summary>A server error (ERROR token). The batch stops after it.</summary>
     public sealed class ErrorReply : Reply
     {
         public readonly int Number;

@@ -75,6 +75,7 @@ namespace SqlServerStandIn.Engine
             var ctx = new Ctx(s, Catalog.TableRows(t, false));
             var computed = t.Columns.Select(col => col.ComputedText == null ? null : ExprParser.Parse(new Cursor(Lexer.Lex(col.ComputedText), col.ComputedText))).ToList();
             var defaults = t.Columns.Select(col => col.DefaultText == null ? null : ExprParser.Parse(new Cursor(Lexer.Lex(col.DefaultText), col.DefaultText))).ToList();
+            var enabledChecks = t.Checks.Where(x => !x.Disabled).Select(x => Tuple.Create(x, CheckExpr(x))).ToList();
             var ident = t.Columns.FindIndex(col => col.Identity);
             decimal cur = t.IdentityCurrent; bool used = t.IdentityUsed;
             var made = new List<object[]>();
@@ -114,9 +115,9 @@ namespace SqlServerStandIn.Engine
                         throw new SqlErr(515, "Cannot insert the value NULL into column '" + t.Columns[i].Name + "', " + where + "; column does not allow nulls. " + (verb == "BULK" ? "INSERT" : verb) + " fails.");
                 if (checks)
                 {
-                    foreach (var ck in t.Checks.Where(x => !x.Disabled))
-                        if (Eval.Truth(CheckExpr(ck), ctx) == false)
-                            throw new SqlErr(547, string.Format("The {0} statement conflicted with the CHECK constraint \"{1}\". The conflict occurred in database \"{2}\", table \"{3}\".", verb == "BULK" ? "INSERT" : verb, ck.Name, db.Name, Q(t)));
+                    foreach (var ck in enabledChecks)
+                        if (Eval.Truth(ck.Item2, ctx) == false)
+                            throw new SqlErr(547, string.Format("The {0} statement conflicted with the CHECK constraint \"{1}\". The conflict occurred in database \"{2}\", table \"{3}\".", verb == "BULK" ? "INSERT" : verb, ck.Item1.Name, db.Name, Q(t)));
                     foreach (var fk in t.ForeignKeys.Where(x => !x.Disabled))
                         if (!FkHolds(db, t, fk, row))
                             throw new SqlErr(547, string.Format("The {0} statement conflicted with the FOREIGN KEY constraint \"{1}\". The conflict occurred in database \"{2}\", table \"{3}.{4}\", column '{5}'.", verb == "BULK" ? "INSERT" : verb, fk.Name, db.Name, fk.RefSchema, fk.RefTable, fk.RefColumns[0]));

@@ -137,8 +137,9 @@ namespace SqlServerStandIn.Engine
                     case "smallmoney":
                         {
                             decimal d = v is double || v is float ? (decimal)System.Convert.ToDouble(v) : Num(v);
-                            d = Math.Round(d, Scale, MidpointRounding.AwayFromZero);
-                            if (Name == "decimal" || Name == "numeric")
+                            // exactly the type's scale: adding a zero of that scale widens, rounding narrows
+                            d = Math.Round(d + new decimal(0, 0, 0, false, Scale), Scale, MidpointRounding.AwayFromZero);
+                            if ((Name == "decimal" || Name == "numeric") && Precision - Scale < 29)
                             {
                                 decimal lim = 1; for (int i = 0; i < Precision - Scale; i++) lim *= 10;
                                 if (Math.Abs(d) >= lim) throw new OverflowException();
