@@ -11,6 +11,7 @@ namespace SpmGuiExe
 		None,
 		Partition,
 		Bound,
-		Other
+		// another name for None: nothing of the diagram is selected
+		Other = None
 	}
 }

@@ -164,7 +164,7 @@ namespace SpmGuiExe {
 
             RaiseAfterSelect = true;  // Возобновляем обработчик выделения
 
-            P.boxObjects.SelectedObject = topObj; // Пытаемся выделить последний "выделенный" до этого объект
+            P.handlers.ShowDbObject(topObj); // Пытаемся выделить последний "выделенный" до этого объект
 
 
             // В случае если до обновления дерева был выделен раздел, выделяем снова его
@@ -266,7 +266,7 @@ namespace SpmGuiExe {
                 // then reaches AddViewToStack, which ignores the change, so moving back or forward
                 // is not recorded again as a new view.
                 bNowViewNavigated = true;
-                P.boxObjects.SelectedObject = ViewStack.Current;
+                P.handlers.ShowDbObject(ViewStack.Current);
                 bNowViewNavigated = false;
             }
         }
@@ -277,7 +277,7 @@ namespace SpmGuiExe {
         public void ViewPrevious() {
             if (ViewStack.MoveBack()) {
                 bNowViewNavigated = true;
-                P.boxObjects.SelectedObject = ViewStack.Current;
+                P.handlers.ShowDbObject(ViewStack.Current);
                 bNowViewNavigated = false;
             }
         }
@@ -522,6 +522,7 @@ namespace SpmGuiExe {
 
             // Обновляем дерево объектов
            Refresh();
+           P.handlers.ShowDbObject(P.boxObjects.SelectedObject);
         }
 
 
@@ -579,6 +580,7 @@ namespace SpmGuiExe {
                     return;
                 }
                 Refresh();
+                P.handlers.ShowDbObject(Db.FindObject(table));
             }
         }
 
@@ -646,7 +648,7 @@ namespace SpmGuiExe {
                     topObj = Db.Schemes[topObj.FullName];
                 }
 
-                P.Diagrammatizer.SetObject(topObj, Db);
+                P.handlers.ShowDbObject(topObj);
             }
         }
 
