@@ -384,7 +384,6 @@ namespace SpmGuiExe {
 						// Rebuilt because the name may have been edited on the Finish panel.
 						Scheme = schemeControl.GetScheme(Function.Name, textName.Text.Trim());
 						DialogResult = DialogResult.OK;
-                        Close();
 					} // if
 					break;
 				default:

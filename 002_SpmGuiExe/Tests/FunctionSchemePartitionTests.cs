@@ -1,0 +1,266 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using SpmEngine;
+using SqlServerStandIn;
+using Xunit;
+
+namespace SpmGuiExe.Tests
+{
+	/// <summary>
+	/// New partition function, new partition scheme and Partition Table, each run from the main
+	/// form's menu and answered dialog by dialog, against the SQL Server stand-in (in-process, seed).
+	/// </summary>
+	public class FunctionSchemePartitionTests : IDisposable
+	{
+		readonly TdsServer server;
+		readonly MainForm form;
+		readonly SpmEnvironment env;
+		readonly Queue<KeyValuePair<Func<Form, bool>, Action<Form>>> steps = new Queue<KeyValuePair<Func<Form, bool>, Action<Form>>>();
+		readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+		readonly List<string> messages = new List<string>();
+
+		public FunctionSchemePartitionTests()
+		{
+			string seed = Path.Combine(Path.GetDirectoryName(typeof(FunctionSchemePartitionTests).Assembly.Location), "seed.sql");
+			server = new TdsServer(new SqlServerStandIn.Engine.Server(seed), 0);
+			server.Start();
+			// The topmost visible form gets the next step once it is of the step's kind.
+			timer.Tick += (s, e) =>
+			{
+				Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+				if (top == null || steps.Count == 0 || !steps.Peek().Key(top)) return;
+				Action<Form> act = steps.Dequeue().Value;
+				// Run outside the tick, so that a dialog the step opens gets the next tick.
+				top.BeginInvoke((MethodInvoker)(() => act(top)));
+			};
+			timer.Start();
+			form = new MainForm(-1, -1);
+			Then<TrialForm>(f => f.Close());
+			form.Show();
+			env = (SpmEnvironment)typeof(MainForm).GetField("Env", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+			var ci = new ConnectInfo();
+			ci.Server = "127.0.0.1," + server.Port; ci.Login = "spm"; ci.Password = "Spm#Demo1"; ci.Database = "SpmDemo";
+			env.Db = new Database(ci);
+			Assert.Null(env.Db.Open());
+			env.Refresh();
+			env.UiStater.State = UiState.Connected;
+		}
+
+		public void Dispose()
+		{
+			timer.Dispose();
+			form.Dispose();
+			server.Stop();
+		}
+
+		void Then<T>(Action<T> act) where T : Form
+		{
+			steps.Enqueue(new KeyValuePair<Func<Form, bool>, Action<Form>>(f => f is T && f.DialogResult == DialogResult.None, f => act((T)f)));
+		}
+
+		/// <summary>The next message box: its text is kept and it is closed.</summary>
+		void ThenMessage()
+		{
+			steps.Enqueue(new KeyValuePair<Func<Form, bool>, Action<Form>>(f => f.GetType().Name == "MessageBoxForm", f =>
+			{
+				messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+				f.Close();
+			}));
+		}
+
+		static T Find<T>(Control c, string name) where T : Control
+		{
+			return (T)c.Controls.Find(name, true)[0];
+		}
+
+		static void Click(Control c, string button)
+		{
+			Find<Button>(c, button).PerformClick();
+		}
+
+		static void WaitFor(Func<bool> done)
+		{
+			DateTime end = DateTime.Now.AddSeconds(60);
+			while (!done())
+			{
+				Assert.True(DateTime.Now < end, "timed out");
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
+		}
+
+		static object[] Bounds(PartitionFunction f)
+		{
+			return Enumerable.Range(0, f.Bounds.Count).Select(i => f.Bounds[i]).ToArray();
+		}
+
+		[Fact]
+		public void NewFunctionsFromATypedListAndARegularRangeAppearWithTheirBounds()
+		{
+			Then<AddPartitionFunctionForm>(f =>
+			{
+				var types = Find<ComboBox>(f, "comboTypes");
+				types.SelectedIndex = types.FindStringExact("int");
+				Click(f, "buttonOK");
+				Click(f, "buttonChangeRangeStyle");
+				foreach (string bound in new[] { "500", "50", "5000" })
+				{
+					Find<TextBox>(f, "textInput").Text = bound;
+					Click(f, "buttonAdd");
+				}
+				Find<RadioButton>(f, "radioLeft").Checked = true;
+				Click(f, "buttonOK");
+				Find<TextBox>(f, "textName").Text = "";
+				Click(f, "buttonOK");
+			});
+			ThenMessage();
+			Then<AddPartitionFunctionForm>(f =>
+			{
+				Find<TextBox>(f, "textName").Text = "pfIntList";
+				Click(f, "buttonOK");
+			});
+			form.menuActionsAddFunction.PerformClick();
+			Assert.Equal(new[] { "Specify partition function name." }, messages);
+			PartitionFunction list = env.Db.Functions["pfIntList"];
+			Assert.Equal(BoundarySide.Left, list.BoundarySide);
+			Assert.Equal(new object[] { 50, 500, 5000 }, Bounds(list));
+			Assert.Same(list, form.boxObjects.SelectedObject);
+
+			Then<AddPartitionFunctionForm>(f =>
+			{
+				Click(f, "buttonOK");
+				var range = Find<RegularRangeControl>(f, "controlRegularRange");
+				range.Controls.OfType<DateTimePicker>().Single().Value = new DateTime(2024, 1, 1);
+				Find<TextBox>(range, "textSize").Text = "3";
+				Find<TextBox>(range, "textCount").Text = "4";
+				Click(f, "buttonOK");
+				Find<TextBox>(f, "textName").Text = "pfQuarters";
+				Click(f, "buttonOK");
+			});
+			form.menuActionsAddFunction.PerformClick();
+			PartitionFunction dates = env.Db.Functions["pfQuarters"];
+			Assert.Equal(BoundarySide.Right, dates.BoundarySide);
+			Assert.Equal(new object[] { new DateTime(2024, 1, 1), new DateTime(2024, 4, 1), new DateTime(2024, 7, 1), new DateTime(2024, 10, 1), new DateTime(2025, 1, 1) }, Bounds(dates));
+			Assert.Empty(steps);
+		}
+
+		[Fact]
+		public void NewSchemeAppearsWithTheFilegroupsChosenAndATakenNameIsRefused()
+		{
+			Then<AddPartitionSchemeForm>(f =>
+			{
+				Find<ListView>(f, "listFunctions").Items.Cast<ListViewItem>().Single(i => i.Text == "pfOrders").Selected = true;
+				Click(f, "buttonOK");
+				var grid = Find<SchemeControl>(f, "schemeControl");
+				for (int i = 1; i < grid.RowCount; i++)
+					grid[i, 1].Text = "FG" + i;
+				Click(f, "buttonOK");
+				Find<TextBox>(f, "textName").Text = "psOrders";
+				Click(f, "buttonOK");
+			});
+			ThenMessage();
+			Then<AddPartitionSchemeForm>(f =>
+			{
+				Find<TextBox>(f, "textName").Text = "psNew";
+				Click(f, "buttonOK");
+			});
+			form.menuActionsAddScheme.PerformClick();
+			Assert.Equal(new[] { "The psOrders partition scheme already exists in the database." }, messages);
+			PartitionScheme scheme = env.Db.Schemes["psNew"];
+			Assert.Equal("pfOrders", scheme.Function.Name);
+			Assert.Equal(new[] { "PRIMARY", "FG1", "FG2", "FG3" }, scheme.Filegroups.Cast<string>());
+			Assert.Same(scheme, form.boxObjects.SelectedObject);
+			Assert.Empty(steps);
+		}
+
+		/// <summary>Partition Table from the table step to the names step: a new scheme gets count
+		/// ranges from the MIN found, an existing scheme is picked by name.</summary>
+		void Wizard(PartitionForm f, string table, string key, string existing, int count)
+		{
+			Find<ListView>(f, "listTables").Items.Cast<ListViewItem>().Single(i => i.Text == table).Selected = true;
+			Click(f, "buttonOK");
+			Find<ListView>(f, "listColumns").Items.Cast<ListViewItem>().Single(i => i.Text == key).Selected = true;
+			Click(f, "buttonOK");
+			if (Find<ListView>(f, "listIndexes").Visible)
+			{
+				Then<CommonUI.CheckMsgBox>(m => m.Controls.OfType<Button>().Single(b => b.Text == "&Yes").PerformClick());
+				Click(f, "buttonOK");
+			}
+			if (existing != null)
+			{
+				Find<RadioButton>(f, "radioExisting").Checked = true;
+				Find<ListView>(f, "listSchemes").Items.Cast<ListViewItem>().Single(i => i.Text == existing).Selected = true;
+				Click(f, "buttonOK");
+				return;
+			}
+			Click(f, "buttonOK");
+			WaitFor(() => Find<Button>(f, "buttonOK").Enabled);
+			Find<TextBox>(f, "textCount").Text = count.ToString();
+			Click(f, "buttonOK");
+			Click(f, "buttonOK");
+		}
+
+		long[] Rows(string table)
+		{
+			DbTable t = env.Db.Tables[table];
+			Assert.Null(t.GetPartitionsInfo(env.Db));
+			return Enumerable.Range(0, t.Partitions.Count).Select(i => t.Partitions[i].RowsCount).ToArray();
+		}
+
+		[Fact]
+		public void PartitioningKeepsPrimaryAndForeignKeysTakesAnExistingSchemeAndRefusesANullKey()
+		{
+			string title = null;
+			Then<PartitionForm>(f =>
+			{
+				Wizard(f, "dbo.Customers", "CustomerId", null, 3);
+				Click(f, "buttonOK");
+				WaitFor(() => Find<Button>(f, "buttonOK").Text == "Finish");
+				title = f.Title;
+				Click(f, "buttonOK");
+			});
+			form.menuActionsPartitionTable.PerformClick();
+			Assert.Equal("The partitioning is successfully complete.", title);
+			DbTable customers = env.Db.Tables["dbo.Customers"];
+			Assert.Same(customers, form.boxObjects.SelectedObject);
+			Assert.Equal(new object[] { 1, 2, 3, 4 }, Bounds(customers.PartitionScheme.Function));
+			Assert.Equal(new long[] { 0, 1, 1, 1, 1 }, Rows("dbo.Customers"));
+			Assert.Equal("PK_Customers", customers.PrimaryKeyConstraint.Name);
+			Assert.True(customers.PrimaryKeyConstraint.Clustered);
+			Assert.Contains(customers.Indexes.Cast<DbIndex>(), i => i.Name == "UX_Customers_Name");
+			Assert.Contains(env.Db.ForeignKeys.Cast<DbForeignKey>(), k => k.Name == "FK_Invoices_Customers" && k.RefTable == customers);
+
+			Then<PartitionForm>(f =>
+			{
+				Wizard(f, "dbo.Invoices", "InvoiceId", "psOrders", 0);
+				Click(f, "buttonOK");
+				WaitFor(() => Find<Button>(f, "buttonOK").Text == "Finish");
+				title = f.Title;
+				Click(f, "buttonOK");
+			});
+			form.menuActionsPartitionTable.PerformClick();
+			Assert.Equal("The partitioning is successfully complete.", title);
+			Assert.Equal("psOrders", env.Db.Tables["dbo.Invoices"].PartitionScheme.Name);
+			Assert.Equal(new long[] { 4, 0, 0, 0 }, Rows("dbo.Invoices"));
+
+			Then<PartitionForm>(f =>
+			{
+				Wizard(f, "dbo.Events", "Happened", null, 3);
+				ThenMessage();
+				Click(f, "buttonOK");
+				title = Find<Button>(f, "buttonOK").Text;
+				Click(f, "buttonCancel");
+			});
+			form.menuActionsPartitionTable.PerformClick();
+			Assert.Equal("&Start", title);
+			Assert.Equal(new[] { "The partitioning cannot be performed because the column used as the partitioning key allows NULL-values." }, messages);
+			Assert.False(env.Db.Tables["dbo.Events"].Partitioned);
+			Assert.Empty(steps);
+		}
+	}
+}
