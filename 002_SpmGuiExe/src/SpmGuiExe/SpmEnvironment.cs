@@ -197,7 +197,7 @@ namespace SpmGuiExe {
                     // name and selected.
                     Refresh();  // Обновляем информацию
                     // Выделяем созданную функцию
-                    P.boxObjects.SelectedObject = Db.Functions[func.Name];
+                    P.handlers.ShowDbObject(Db.Functions[func.Name]);
                 }
             }
         }
@@ -222,7 +222,7 @@ namespace SpmGuiExe {
                     // The same applies to the new scheme: it is found by name only after Refresh.
                     Refresh();  // Обновляем информацию
                     // Выделяем созданную схему
-                    P.boxObjects.SelectedObject = Db.Schemes[scheme.Name];
+                    P.handlers.ShowDbObject(Db.Schemes[scheme.Name]);
                 }
             }
         }
@@ -522,7 +522,6 @@ namespace SpmGuiExe {
 
             // Обновляем дерево объектов
            Refresh();
-           P.handlers.ShowDbObject(P.boxObjects.SelectedObject);
         }
 
 
@@ -580,7 +579,6 @@ namespace SpmGuiExe {
                     return;
                 }
                 Refresh();
-                P.handlers.ShowDbObject(Db.FindObject(table));
             }
         }
 
@@ -648,7 +646,7 @@ namespace SpmGuiExe {
                     topObj = Db.Schemes[topObj.FullName];
                 }
 
-                P.handlers.ShowDbObject(topObj);
+                P.Diagrammatizer.SetObject(topObj, Db);
             }
         }
 

@@ -408,6 +408,7 @@ namespace SpmGuiExe
       P.Diagrammatizer.SetObject(dbObject, Env.Db);
       ShowNeedTabs(dbObject);
       ShowTabContent(dbObject, false);
+      P.boxSelectedObj.SetObject(dbObject, P.Diagrammatizer.SelectedObjectType, P.Diagrammatizer.SelectedObjectIndex);
       Env.RaiseAfterSelect = true;
     }
 

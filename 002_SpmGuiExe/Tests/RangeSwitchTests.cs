@@ -1,0 +1,228 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SpmEngine;
+using SqlServerStandIn;
+using Xunit;
+
+namespace SpmGuiExe.Tests
+{
+	/// <summary>
+	/// Split, remove boundary, change filegroup, switch out and in, staging table and delete, run
+	/// through the main window's commands and forms against the SQL Server stand-in with its seed.
+	/// </summary>
+	public class RangeSwitchTests : IDisposable
+	{
+		const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+		readonly TdsServer server;
+		readonly MainForm form;
+		readonly SpmEnvironment env;
+
+		public RangeSwitchTests()
+		{
+			string seed = Path.Combine(Path.GetDirectoryName(typeof(RangeSwitchTests).Assembly.Location), "seed.sql");
+			server = new TdsServer(new SqlServerStandIn.Engine.Server(seed), 0);
+			server.Start();
+			form = new MainForm(-1, -1);
+			OnDialog<TrialForm>(f => f.Close());
+			form.Show();
+			env = Get<SpmEnvironment>(form, "Env");
+			var ci = new ConnectInfo();
+			ci.Server = "127.0.0.1," + server.Port; ci.Login = "spm"; ci.Password = "Spm#Demo1"; ci.Database = "SpmDemo";
+			typeof(SpmEnvironment).GetMethod("connect_body", Any).Invoke(env, new object[] { ci });
+		}
+
+		public void Dispose()
+		{
+			form.Dispose();
+			server.Stop();
+		}
+
+		static T Get<T>(object o, string field) { return (T)o.GetType().GetField(field, Any).GetValue(o); }
+		static void Click(Form f) { Get<Button>(f, "buttonOK").PerformClick(); }
+
+		/// <summary>Runs act on the first visible form that matches once a modal loop shows it.</summary>
+		static void OnDialog<T>(Action<T> act, Func<Form, bool> match = null) where T : Form
+		{
+			var t = new Timer { Interval = 50 };
+			t.Tick += (s, e) =>
+			{
+				T f = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible && (match == null || match(x)));
+				if (f == null) return;
+				t.Stop();
+				t.Dispose();
+				act(f);
+			};
+			t.Start();
+		}
+
+		/// <summary>Answers the next message box with the named button; counts the boxes answered.</summary>
+		int boxes;
+		void OnMessageBox(string button)
+		{
+			OnDialog<Form>(f =>
+			{
+				boxes++;
+				f.Controls.OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+			}, f => f.GetType().Name == "MessageBoxForm");
+		}
+
+		DbTable Orders { get { return env.Db.Tables["dbo.Orders"]; } }
+
+		void Select(TopDbObject obj, int partition = -1, int bound = -1)
+		{
+			Control box = obj is PartitionFunction ? (Control)form.boxObjects.boxFunctions : form.boxObjects.boxTables;
+			box.Select();
+			box.Focus();
+			Application.DoEvents();
+			form.boxObjects.SelectedObject = obj;
+			if (partition >= 0) form.listPartitions.CurrentRow = partition;
+			if (bound >= 0) form.listBounds.CurrentRow = bound;
+		}
+
+		long[] Rows(string table)
+		{
+			DbTable t = env.Db.Tables[table];
+			t.GetPartitionsInfo(env.Db);
+			return Enumerable.Range(0, t.Partitions.Count).Select(i => t.Partitions[i].RowsCount).ToArray();
+		}
+
+		string Bounds { get { var f = Orders.Function; return string.Join(" ", Enumerable.Range(0, f.Bounds.Count).Select(i => f.Bounds[i])); } }
+		string Filegroups { get { return string.Join(" ", Orders.PartitionScheme.Filegroups.Cast<string>()); } }
+
+		[Fact]
+		public void SplitRefusesABoundOutsideTheRangeThenAddsItAndKeepsRowsInTheirPartitions()
+		{
+			Select(Orders, 1);
+			OnDialog<SplitRangeForm>(f =>
+			{
+				Control bound = Get<Control>(f, "boxBound");
+				bound.Text = "250";
+				OnMessageBox("OK");
+				Click(f);
+				bound.Text = "160";
+				Get<ComboBox>(f, "comboFgs").SelectedItem = "FG3";
+				Click(f);
+			});
+			env.ExecuteCommand(CommandType.SplitRange);
+			Assert.Equal(1, boxes);
+			Assert.Equal("100 160 200 300", Bounds);
+			Assert.Equal("FG1 FG2 FG3 FG3 FG4", Filegroups);
+			Assert.Equal(new long[] { 2, 1, 2, 1, 2 }, Rows("dbo.Orders"));
+			Assert.Equal(5, form.listPartitions.RowCount);
+		}
+
+		[Fact]
+		public void RemovingABoundMergesItsTwoRanges()
+		{
+			Select(Orders, -1, 0);
+			OnDialog<DropBoundForm>(Click);
+			env.ExecuteCommand(CommandType.DropBoundary);
+			Assert.Equal("200 300", Bounds);
+			Assert.Equal("FG1 FG3 FG4", Filegroups);
+			Assert.Equal(new long[] { 5, 1, 2 }, Rows("dbo.Orders"));
+		}
+
+		[Fact]
+		public void MiddleAndEdgePartitionsMoveToAnotherFilegroupWithAllRows()
+		{
+			foreach (var move in new[] { Tuple.Create(1, "PRIMARY"), Tuple.Create(0, "FG3") })
+			{
+				Select(Orders, move.Item1);
+				OnDialog<ChangeFgForm>(f => { Get<ComboBox>(f, "comboFgs").SelectedItem = move.Item2; Click(f); });
+				env.ExecuteCommand(CommandType.ChangeFileGroup);
+				Assert.Equal(move.Item2, form.listPartitions[move.Item1, 2].Text);
+			}
+			Assert.Equal("FG3 PRIMARY FG3 FG4", Filegroups);
+			Assert.Equal(new long[] { 2, 3, 1, 2 }, Rows("dbo.Orders"));
+		}
+
+		[Fact]
+		public void SwitchOutMovesRowsToANewTableAndSwitchInTakesThemBackAfterAStagingTable()
+		{
+			Select(Orders, 1);
+			OnDialog<SwitchOffForm>(f =>
+			{
+				Get<RadioButton>(f, "radioSingleTable").Checked = true;
+				Get<TextBox>(f, "textSingleTable").Text = "dbo.Orders_out";
+				Click(f);
+			});
+			env.ExecuteCommand(CommandType.SwitchOff);
+			Assert.Equal(new long[] { 2, 0, 1, 2 }, Rows("dbo.Orders"));
+			Assert.Null(env.Db.GetRowsCount());
+			Assert.Equal(3, env.Db.Tables["dbo.Orders_out"].RowsCount);
+
+			// The switch-in form's link asks for a staging table first.
+			Select(Orders, 1);
+			OnDialog<SwitchOnForm>(f => f.GetType().GetMethod("labelRecomendation_LinkClicked", Any).Invoke(f, new object[] { null, null }));
+			OnDialog<StagingTableForm>(Click);
+			env.ExecuteCommand(CommandType.SwitchIn);
+			DbTable staging = env.Db.Tables["dbo.Orders_partition2"];
+			Assert.Equal("FG2", staging.Space.Name);
+
+			Select(Orders, 1);
+			OnDialog<SwitchOnForm>(f =>
+			{
+				foreach (ListViewItem item in Get<ListView>(f, "listTables").Items)
+					item.Selected = item.Text == "dbo.Orders_out";
+				Click(f);
+			});
+			env.ExecuteCommand(CommandType.SwitchIn);
+			Assert.Equal(new long[] { 2, 3, 1, 2 }, Rows("dbo.Orders"));
+			Assert.Null(env.Db.GetRowsCount());
+			Assert.Equal(0, env.Db.Tables["dbo.Orders_out"].RowsCount);
+		}
+
+		[Fact]
+		public void SwitchIntoPartitionedTablesAndDeletingDataLeaveThePartitionsAsAsked()
+		{
+			Select(Orders, 1);
+			OnDialog<SwitchOffForm>(f =>
+			{
+				Get<RadioButton>(f, "radioSinglePartTable").Checked = true;
+				Get<TextBox>(f, "textPartTable").Text = "dbo.Orders2";
+				Click(f);
+			});
+			env.ExecuteCommand(CommandType.SwitchOff);
+			Assert.Equal(new long[] { 2, 0, 1, 2 }, Rows("dbo.Orders"));
+			Assert.Equal(new long[] { 0, 3, 0 }, Rows("dbo.Orders2"));
+
+			// Back into the other partitioned table, the partition its range covers.
+			Select(env.Db.Tables["dbo.Orders2"], 1);
+			OnDialog<SwitchOffForm>(f => { Click(f); Click(f); });
+			env.ExecuteCommand(CommandType.SwitchOff);
+			Assert.Equal(new long[] { 2, 3, 1, 2 }, Rows("dbo.Orders"));
+			Assert.Equal(new long[] { 0, 0, 0 }, Rows("dbo.Orders2"));
+
+			Select(Orders, 3);
+			OnDialog<SwitchOffForm>(f =>
+			{
+				Get<RadioButton>(f, "radioDelete").Checked = true;
+				OnMessageBox("Yes");
+				Click(f);
+			});
+			env.ExecuteCommand(CommandType.SwitchOff);
+			Assert.Equal(new long[] { 2, 3, 1, 0 }, Rows("dbo.Orders"));
+		}
+
+		[Fact]
+		public void DeleteDropsAnUnusedFunctionAndRefusesASchemeInUse()
+		{
+			Assert.Null(env.Db.ExecuteScriptNonQuery("CREATE PARTITION FUNCTION [pfFree] (int) AS RANGE LEFT FOR VALUES (1)"));
+			env.Refresh();
+			Select(env.Db.Functions["pfFree"]);
+			OnMessageBox("Yes");
+			env.DeleteObject();
+			Assert.Null(env.Db.Functions["pfFree"]);
+
+			Select(Orders.PartitionScheme);
+			OnMessageBox("OK");
+			env.DeleteObject();
+			Assert.Equal(2, boxes);
+			Assert.True(env.Db.RetrieveInfo());
+			Assert.NotNull(env.Db.Schemes["psOrders"]);
+		}
+	}
+}
