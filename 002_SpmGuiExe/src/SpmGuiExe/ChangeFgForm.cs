@@ -50,6 +50,19 @@ namespace SpmGuiExe
 			comboFgs.SelectedIndex = comboFgs.Items.IndexOf(Scheme.Filegroups[PartitionID]);			
 		}
 
+		/// <summary>
+		/// F1 raises HelpRequested here: Mono's X11 driver sends no WM_HELP for it.
+		/// </summary>
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+		{
+			if (keyData == Keys.F1)
+			{
+				OnHelpRequested(new HelpEventArgs(MousePosition));
+				return true;
+			}
+			return base.ProcessCmdKey(ref msg, keyData);
+		}
+
 		protected override void Dispose( bool disposing )
 		{
 			if (disposing && (components != null))

@@ -70,6 +70,19 @@ namespace SpmGuiExe
 		/// <summary>
 		/// Clean up any resources being used.
 		/// </summary>
+		/// <summary>
+		/// F1 raises HelpRequested here: Mono's X11 driver sends no WM_HELP for it.
+		/// </summary>
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+		{
+			if (keyData == Keys.F1)
+			{
+				OnHelpRequested(new HelpEventArgs(MousePosition));
+				return true;
+			}
+			return base.ProcessCmdKey(ref msg, keyData);
+		}
+
 		protected override void Dispose( bool disposing )
 		{
 			if( disposing )

@@ -64,6 +64,17 @@ namespace SpmGuiExe
 
         }
 
+        /// <summary>
+        /// F1 raises HelpRequested here: Mono's X11 driver sends no WM_HELP for it.
+        /// </summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData) {
+            if (keyData == Keys.F1) {
+                OnHelpRequested(new HelpEventArgs(MousePosition));
+                return true;
+            }
+            return base.ProcessCmdKey(ref msg, keyData);
+        }
+
         public string Title { get { return _Title; } set { _Title = value; if (Visible) Invalidate(); } }
 
         protected override void OnPaint(PaintEventArgs e)
