@@ -1,13 +1,12 @@
 using System;
-using System.IO;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using CommonUI;
 using ErrorReporting;
 using SpmEngine;
-using SqlServerStandIn;
+using SpmEngine.Tests;
+using static SpmGuiExe.Tests.MainWindow;
 using TeldeRix;
 using Xunit;
 
@@ -19,7 +18,7 @@ namespace SpmGuiExe.Tests
 	/// </summary>
 	public class ConnectTests : IDisposable
 	{
-		readonly TdsServer server;
+		readonly StandIn server = new StandIn();
 		readonly string host;
 		readonly MainForm form;
 		readonly SpmEnvironment env;
@@ -27,42 +26,21 @@ namespace SpmGuiExe.Tests
 
 		public ConnectTests()
 		{
-			string seed = Path.Combine(Path.GetDirectoryName(typeof(ConnectTests).Assembly.Location), "seed.sql");
-			server = new TdsServer(new SqlServerStandIn.Engine.Server(seed), 0);
-			server.Start();
-			host = "127.0.0.1," + server.Port;
+			host = server.Host;
 			savedServers.Load();
-			form = new MainForm(-1, -1);
-			OnDialog<TrialForm>(f => f.Close());
-			form.Show();
-			env = (SpmEnvironment)typeof(MainForm).GetField("Env", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+			form = MainWindow.Open(out env);
 		}
 
 		public void Dispose()
 		{
 			form.Dispose();
-			server.Stop();
+			server.Dispose();
 			savedServers.Save();
 		}
 
 		static T Find<T>(Control c, string name) where T : Control
 		{
 			return (T)c.Controls.Find(name, true)[0];
-		}
-
-		/// <summary>Runs act on the dialog of type T once the modal loop shows it.</summary>
-		static void OnDialog<T>(Action<T> act) where T : Form
-		{
-			var t = new Timer { Interval = 50 };
-			t.Tick += (s, e) =>
-			{
-				T f = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible);
-				if (f == null) return;
-				t.Stop();
-				t.Dispose();
-				act(f);
-			};
-			t.Start();
 		}
 
 		/// <summary>File > Connect: fills the dialog as a user would (the database list comes from

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using SpmEngine;
-using SqlServerStandIn;
+using SpmEngine.Tests;
 using Xunit;
 
 namespace SpmGuiExe.Tests
@@ -17,7 +16,7 @@ namespace SpmGuiExe.Tests
 	/// </summary>
 	public class FunctionSchemePartitionTests : IDisposable
 	{
-		readonly TdsServer server;
+		readonly StandIn server = new StandIn();
 		readonly MainForm form;
 		readonly SpmEnvironment env;
 		readonly Queue<KeyValuePair<Func<Form, bool>, Action<Form>>> steps = new Queue<KeyValuePair<Func<Form, bool>, Action<Form>>>();
@@ -26,9 +25,6 @@ namespace SpmGuiExe.Tests
 
 		public FunctionSchemePartitionTests()
 		{
-			string seed = Path.Combine(Path.GetDirectoryName(typeof(FunctionSchemePartitionTests).Assembly.Location), "seed.sql");
-			server = new TdsServer(new SqlServerStandIn.Engine.Server(seed), 0);
-			server.Start();
 			// The topmost visible form gets the next step once it is of the step's kind.
 			timer.Tick += (s, e) =>
 			{
@@ -39,13 +35,8 @@ namespace SpmGuiExe.Tests
 				top.BeginInvoke((MethodInvoker)(() => act(top)));
 			};
 			timer.Start();
-			form = new MainForm(-1, -1);
-			Then<TrialForm>(f => f.Close());
-			form.Show();
-			env = (SpmEnvironment)typeof(MainForm).GetField("Env", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-			var ci = new ConnectInfo();
-			ci.Server = "127.0.0.1," + server.Port; ci.Login = "spm"; ci.Password = "Spm#Demo1"; ci.Database = "SpmDemo";
-			env.Db = new Database(ci);
+			form = MainWindow.Open(out env);
+			env.Db = new Database(server.Info());
 			Assert.Null(env.Db.Open());
 			env.Refresh();
 			env.UiStater.State = UiState.Connected;
@@ -55,7 +46,7 @@ namespace SpmGuiExe.Tests
 		{
 			timer.Dispose();
 			form.Dispose();
-			server.Stop();
+			server.Dispose();
 		}
 
 		void Then<T>(Action<T> act) where T : Form

@@ -1,10 +1,10 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using SpmEngine;
-using SqlServerStandIn;
+using SpmEngine.Tests;
+using static SpmGuiExe.Tests.MainWindow;
 using Xunit;
 
 namespace SpmGuiExe.Tests
@@ -16,47 +16,24 @@ namespace SpmGuiExe.Tests
 	public class RangeSwitchTests : IDisposable
 	{
 		const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-		readonly TdsServer server;
+		readonly StandIn server = new StandIn();
 		readonly MainForm form;
 		readonly SpmEnvironment env;
 
 		public RangeSwitchTests()
 		{
-			string seed = Path.Combine(Path.GetDirectoryName(typeof(RangeSwitchTests).Assembly.Location), "seed.sql");
-			server = new TdsServer(new SqlServerStandIn.Engine.Server(seed), 0);
-			server.Start();
-			form = new MainForm(-1, -1);
-			OnDialog<TrialForm>(f => f.Close());
-			form.Show();
-			env = Get<SpmEnvironment>(form, "Env");
-			var ci = new ConnectInfo();
-			ci.Server = "127.0.0.1," + server.Port; ci.Login = "spm"; ci.Password = "Spm#Demo1"; ci.Database = "SpmDemo";
-			typeof(SpmEnvironment).GetMethod("connect_body", Any).Invoke(env, new object[] { ci });
+			form = MainWindow.Open(out env);
+			typeof(SpmEnvironment).GetMethod("connect_body", Any).Invoke(env, new object[] { server.Info() });
 		}
 
 		public void Dispose()
 		{
 			form.Dispose();
-			server.Stop();
+			server.Dispose();
 		}
 
 		static T Get<T>(object o, string field) { return (T)o.GetType().GetField(field, Any).GetValue(o); }
 		static void Click(Form f) { Get<Button>(f, "buttonOK").PerformClick(); }
-
-		/// <summary>Runs act on the first visible form that matches once a modal loop shows it.</summary>
-		static void OnDialog<T>(Action<T> act, Func<Form, bool> match = null) where T : Form
-		{
-			var t = new Timer { Interval = 50 };
-			t.Tick += (s, e) =>
-			{
-				T f = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible && (match == null || match(x)));
-				if (f == null) return;
-				t.Stop();
-				t.Dispose();
-				act(f);
-			};
-			t.Start();
-		}
 
 		/// <summary>Answers the next message box with the named button; counts the boxes answered.</summary>
 		int boxes;

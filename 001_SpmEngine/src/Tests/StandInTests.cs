@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -9,23 +8,11 @@ namespace SpmEngine.Tests
 	/// <summary>The engine's catalog reads against the SQL Server stand-in holding the shipped seed.</summary>
 	public class StandInTests : IDisposable
 	{
-		readonly SqlServerStandIn.TdsServer server;
+		readonly StandIn server = new StandIn();
 
-		public StandInTests()
-		{
-			string seed = Path.Combine(Path.GetDirectoryName(typeof(StandInTests).Assembly.Location), "seed.sql");
-			server = new SqlServerStandIn.TdsServer(new SqlServerStandIn.Engine.Server(seed), 0);
-			server.Start();
-		}
+		public void Dispose() { server.Dispose(); }
 
-		public void Dispose() { server.Stop(); }
-
-		ConnectInfo Info(string database, string password)
-		{
-			var ci = new ConnectInfo();
-			ci.Server = "127.0.0.1," + server.Port; ci.Login = "spm"; ci.Password = password; ci.Database = database;
-			return ci;
-		}
+		ConnectInfo Info(string database, string password) { return server.Info(database, password); }
 
 		[Fact]
 		public void DatabasesAndCatalogReadBackAndAWrongPasswordIs18456()

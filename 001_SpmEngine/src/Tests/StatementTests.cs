@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using SpmEngine.Operators;
 using Xunit;
@@ -10,22 +9,17 @@ namespace SpmEngine.Tests
 	/// <summary>Engine operators run against the SQL Server stand-in holding the shipped seed.</summary>
 	public class StatementTests : IDisposable
 	{
-		readonly SqlServerStandIn.TdsServer server;
+		readonly StandIn server = new StandIn();
 		readonly Database db;
 
 		public StatementTests()
 		{
-			string seed = Path.Combine(Path.GetDirectoryName(typeof(StatementTests).Assembly.Location), "seed.sql");
-			server = new SqlServerStandIn.TdsServer(new SqlServerStandIn.Engine.Server(seed), 0);
-			server.Start();
-			var ci = new ConnectInfo();
-			ci.Server = "127.0.0.1," + server.Port; ci.Login = "spm"; ci.Password = "Spm#Demo1"; ci.Database = "SpmDemo";
-			db = new Database(ci);
+			db = new Database(server.Info());
 			Assert.Null(db.Open());
 			Assert.True(db.RetrieveInfo());
 		}
 
-		public void Dispose() { db.Close(); server.Stop(); }
+		public void Dispose() { db.Close(); server.Dispose(); }
 
 		long[] Rows(string table)
 		{
