@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using SpmEngine;
 
@@ -11,14 +12,26 @@ namespace SpmGuiExe
 	/// </summary>
 	internal class OptionsLoader
 	{
-		public void Load()
+		/// <summary>
+		/// The EnvOptions fields marked [SavedField], with their attribute.
+		/// </summary>
+		private static IEnumerable<KeyValuePair<FieldInfo, SavedFieldAttribute>> SavedFields()
 		{
-			EnvOptions options = EnvOptions.Inst;
 			foreach (FieldInfo field in typeof(EnvOptions).GetFields(BindingFlags.Public | BindingFlags.Instance))
 			{
 				SavedFieldAttribute saved = (SavedFieldAttribute)Attribute.GetCustomAttribute(field, typeof(SavedFieldAttribute));
-				if (saved == null)
-					continue;
+				if (saved != null)
+					yield return new KeyValuePair<FieldInfo, SavedFieldAttribute>(field, saved);
+			}
+		}
+
+		public void Load()
+		{
+			EnvOptions options = EnvOptions.Inst;
+			foreach (KeyValuePair<FieldInfo, SavedFieldAttribute> pair in SavedFields())
+			{
+				FieldInfo field = pair.Key;
+				SavedFieldAttribute saved = pair.Value;
 				using (RegistryWork reg = new RegistryWork(saved.Section))
 				{
 					object value = field.GetValue(options);
@@ -36,14 +49,11 @@ namespace SpmGuiExe
 		public void Save()
 		{
 			EnvOptions options = EnvOptions.Inst;
-			foreach (FieldInfo field in typeof(EnvOptions).GetFields(BindingFlags.Public | BindingFlags.Instance))
+			foreach (KeyValuePair<FieldInfo, SavedFieldAttribute> pair in SavedFields())
 			{
-				SavedFieldAttribute saved = (SavedFieldAttribute)Attribute.GetCustomAttribute(field, typeof(SavedFieldAttribute));
-				if (saved == null)
-					continue;
-				using (RegistryWork reg = new RegistryWork(saved.Section))
+				using (RegistryWork reg = new RegistryWork(pair.Value.Section))
 				{
-					reg.SetValue(saved.Name, field.GetValue(options));
+					reg.SetValue(pair.Value.Name, pair.Key.GetValue(options));
 				}
 			}
 		}
