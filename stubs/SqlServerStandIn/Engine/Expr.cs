@@ -354,8 +354,7 @@ namespace SqlServerStandIn.Engine
                 case Lit l: return l.V;
                 case ColRef c:
                     {
-                        int i = x.Src == null ? -1 : x.Src.Find(c.Name);
-                        if (i < 0) throw new SqlErr(207, "Invalid column name '" + c.Name + "'.");
+                        int i = ColIndex(c, x);
                         if (x.Row == null) return null;
                         return x.Row[i];
                     }
@@ -488,18 +487,21 @@ namespace SqlServerStandIn.Engine
         }
         static SqlErr DivZero() { return new SqlErr(8134, "Divide by zero error encountered."); }
 
+        /// <summary>The column's position in the current source; error 207 when it has none.</summary>
+        static int ColIndex(ColRef c, Ctx x)
+        {
+            int i = x.Src == null ? -1 : x.Src.Find(c.Name);
+            if (i < 0) throw new SqlErr(207, "Invalid column name '" + c.Name + "'.");
+            return i;
+        }
+
         /// <summary>The static type of an expression (for result metadata).</summary>
         public static SqlType TypeOf(Expr e, Ctx x)
         {
             switch (e)
             {
                 case Lit l: return l.Type;
-                case ColRef c:
-                    {
-                        int i = x.Src == null ? -1 : x.Src.Find(c.Name);
-                        if (i < 0) throw new SqlErr(207, "Invalid column name '" + c.Name + "'.");
-                        return x.Src.Types[i];
-                    }
+                case ColRef c: return x.Src.Types[ColIndex(c, x)];
                 case VarRef v: return x.S.VarType(v.Name);
                 case Unary u: return u.Op == "NOT" ? SqlType.Of("bit") : TypeOf(u.E, x);
                 case Binary b:
