@@ -299,7 +299,8 @@ namespace SpmEngine
 
 				// The first result set lists filegroups and the second lists scheme-to-filegroup
 				// rows. A scheme is created on its first row, and each later row appends one
-				// filegroup, so row order gives filegroup order.
+				// filegroup, so row order gives filegroup order. A row past the function's
+				// partitions is the NEXT USED filegroup, not a partition, and is skipped.
 				this.DbReader.NextResult();
 
 				while (this.DbReader.Read())
@@ -317,7 +318,8 @@ namespace SpmEngine
 						ps = new PartitionScheme(schemeName, pf);
 						this.Schemes.Add(ps);
 					}
-					ps.Filegroups.Add((string)this.DbReader[ "filegroup"]);
+					if (ps.Filegroups.Count <= ps.Function.Bounds.Count)
+						ps.Filegroups.Add((string)this.DbReader[ "filegroup"]);
 				}
 			}
 			return true;

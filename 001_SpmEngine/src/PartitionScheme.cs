@@ -191,7 +191,7 @@ namespace SpmEngine
         {
             // Readable range for display only, with "x" standing for the column, for example "100
             // <= x < 200".
-            return GetLowerCondition(partitionID, "x", false) + "x" + GetUpperCondition(partitionID, "x", false);
+            return GetLowerCondition(partitionID, "", false) + "x" + GetUpperCondition(partitionID, "", false);
         }
         #endregion
     }

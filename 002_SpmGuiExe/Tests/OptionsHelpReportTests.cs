@@ -69,6 +69,32 @@ namespace SpmGuiExe.Tests
 		}
 
 		[Fact]
+		public void HelpTopicOpensInTheViewerWithTheHelpFileBesideTheProgram()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "hh-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			string viewer = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(OptionsHelpReportTests).Assembly.Location), "../../../../../stubs/HelpViewer"));
+			string path = Environment.GetEnvironmentVariable("PATH");
+			Environment.SetEnvironmentVariable("PATH", viewer + Path.PathSeparator + path);
+			Environment.SetEnvironmentVariable("STUB_LOG_DIR", dir);
+			try
+			{
+				CommonUI.HelpInvoker.Inst.ShowHelpTopic("ObjectActions/Split.htm");
+				string log = Path.Combine(dir, "hh.log");
+				var watch = Stopwatch.StartNew();
+				while (!(File.Exists(log) && File.ReadAllText(log).EndsWith("\n")) && watch.Elapsed.TotalSeconds < 30)
+					Thread.Sleep(20);
+				Assert.Equal("mk:@MSITStore:" + Application.StartupPath + "/spmHelp.chm::/ObjectActions/Split.htm\n", File.ReadAllText(log));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("PATH", path);
+				Environment.SetEnvironmentVariable("STUB_LOG_DIR", null);
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
 		public void SendingFormSendsReportAndShowsReply()
 		{
 			// The receiver's URL stays as it is: the request reaches this listener as a proxy.

@@ -27,6 +27,11 @@ namespace SpmEngine.Tests
 			using (var bad = new Database(Info("SpmDemo", "wrong")))
 				Assert.Equal(18456, bad.Open().Exception.Number);
 
+			using (var c = new SqlConnection("server=" + server.Host + ";database=SpmDemo;User ID=spm;Password=Spm#Demo1;pooling=false"))
+			{
+				c.Open();
+				new SqlCommand("CREATE PARTITION SCHEME psAll AS PARTITION pfOrders ALL TO ([PRIMARY])", c).ExecuteNonQuery();
+			}
 			using (var db = new Database(Info("SpmDemo", "Spm#Demo1")))
 			{
 				Assert.Null(db.Open());
@@ -40,6 +45,7 @@ namespace SpmEngine.Tests
 				PartitionScheme s = db.Schemes["psOrders"];
 				Assert.Same(f, s.Function);
 				Assert.Equal("FG1 FG2 FG3 FG4", string.Join(" ", s.Filegroups.Cast<string>()));
+				Assert.Equal(4, db.Schemes["psAll"].Filegroups.Count);
 				Assert.NotNull(db.Filegroups["PRIMARY"]);
 				Assert.NotNull(db.Filegroups["FG4"]);
 

@@ -106,7 +106,7 @@ namespace CommonUI
         /// <summary>
         /// The help file is expected beside the executable.
         /// </summary>
-        private string helpPath = Application.StartupPath + "\\" + ApplicationInfo.HelpFile;
+        private string helpPath = System.IO.Path.Combine(Application.StartupPath, ApplicationInfo.HelpFile);
 
     }
 }

@@ -98,6 +98,7 @@ namespace SpmEngine.Tests.Partitioning
             Assert.Equal("[id] < 100", Scheme.GetCondition(0, "id"));
             Assert.Equal("100 <= [id] AND [id] < 200", Scheme.GetCondition(1, "id"));
             Assert.Equal("200 <= [id]", Scheme.GetCondition(2, "id"));
+            Assert.Equal("x < 100 | 100 <= x < 200 | 200 <= x", Scheme.GetRange(0) + " | " + Scheme.GetRange(1) + " | " + Scheme.GetRange(2));
         }
     }
 }
