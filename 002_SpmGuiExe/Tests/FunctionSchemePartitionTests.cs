@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -82,6 +83,15 @@ namespace SpmGuiExe.Tests
 				Assert.True(DateTime.Now < end, "timed out");
 				Application.DoEvents();
 				Thread.Sleep(10);
+			}
+		}
+
+		void Exec(string sql)
+		{
+			using (var c = new SqlConnection("server=" + server.Host + ";database=SpmDemo;User ID=spm;Password=Spm#Demo1;pooling=false"))
+			{
+				c.Open();
+				new SqlCommand(sql, c).ExecuteNonQuery();
 			}
 		}
 
@@ -238,6 +248,8 @@ namespace SpmGuiExe.Tests
 			Assert.Equal("The partitioning is successfully complete.", title);
 			Assert.Equal("psOrders", env.Db.Tables["dbo.Invoices"].PartitionScheme.Name);
 			Assert.Equal(new long[] { 4, 0, 0, 0 }, Rows("dbo.Invoices"));
+			Assert.Contains(env.Db.ForeignKeys.Cast<DbForeignKey>(), k => k.Name == "FK_Invoices_Customers" && k.Table == env.Db.Tables["dbo.Invoices"]);
+			Assert.Equal(547, Assert.Throws<SqlException>(() => Exec("INSERT INTO [dbo].[Invoices] VALUES (5, 99, 1.00)")).Number);
 
 			Then<PartitionForm>(f =>
 			{
@@ -251,6 +263,34 @@ namespace SpmGuiExe.Tests
 			Assert.Equal("&Start", title);
 			Assert.Equal(new[] { "The partitioning cannot be performed because the column used as the partitioning key allows NULL-values." }, messages);
 			Assert.False(env.Db.Tables["dbo.Events"].Partitioned);
+			Assert.Empty(steps);
+		}
+
+		[Fact]
+		public void PartitioningATableOfTheTrialSizeLimitIsRefused()
+		{
+			// 2560 used pages (20 MB) is the trial limit: 2600 rows of a char(8000) column pass it.
+			Exec("CREATE TABLE [dbo].[Big]([Id] int NOT NULL PRIMARY KEY, [Pad] char(8000) NULL)");
+			for (int k = 0; k < 3; k++)
+				Exec("INSERT INTO [dbo].[Big] ([Id]) VALUES " + string.Join(", ", Enumerable.Range(k * 1000, k < 2 ? 1000 : 600).Select(i => "(" + i + ")")));
+			env.Refresh();
+			int functions = env.Db.Functions.Count, schemes = env.Db.Schemes.Count, tables = env.Db.Tables.Count;
+			string title = null, message = null;
+			Then<PartitionForm>(f =>
+			{
+				Wizard(f, "dbo.Big", "Id", null, 3);
+				Click(f, "buttonOK");
+				WaitFor(() => Find<Button>(f, "buttonOK").Text == "Finish");
+				title = f.Title;
+				var label = Find<Label>(f, "labelCurrentAction");
+				message = label.Visible ? label.Text : null;
+				Click(f, "buttonOK");
+			});
+			form.menuActionsPartitionTable.PerformClick();
+			Assert.Equal("The partitioning was not performed", title);
+			Assert.Equal("In the trial version you cannot partition tables that are more than 20 Mb in size.", message);
+			Assert.Equal(new[] { functions, schemes, tables }, new[] { env.Db.Functions.Count, env.Db.Schemes.Count, env.Db.Tables.Count });
+			Assert.False(env.Db.Tables["dbo.Big"].Partitioned);
 			Assert.Empty(steps);
 		}
 	}

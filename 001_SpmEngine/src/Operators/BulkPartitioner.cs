@@ -124,6 +124,9 @@ namespace SpmEngine.Operators
 
 			_State = OperatorState.CanAborted;
 
+			if (!MeetTableLimit())
+				return;
+
 			if (!Preparing())
 				return;
 
@@ -480,11 +483,14 @@ namespace SpmEngine.Operators
 
 		private bool RestoreFKeys()
 		{
-			// Only enabled keys that point at this table are rebuilt, and only those whose columns
-			// exactly match one of the new indexes, because a referenced key needs a unique index
-			// on those columns.
+			// Enabled keys that the table itself holds went with DROP TABLE and are created again.
+			// Of the enabled keys that point at this table only those whose columns exactly match
+			// one of the new indexes are rebuilt, because a referenced key needs a unique index on
+			// those columns.
 			foreach (DbForeignKey foreign in Db.ForeignKeys)
 			{
+				if (foreign.Table == Table && foreign.RefTable != Table && !foreign.Disabled && !ExecuteScriptNonQuery(foreign.CreationScript))
+					return false;
 				if (foreign.RefTable == Table && !foreign.Disabled)
 				{
 					string columns = foreign.ColumnsToString(true, false);

@@ -1109,7 +1109,8 @@ namespace SpmGuiExe
       // Cancel is disabled once the run is over, leaving Finish as the only exit.
       this.buttonCancel.Enabled = false;
       this.labelCurrentActionTitle.Visible = false;
-      this.labelCurrentAction.Visible = false;
+      // After an error the label keeps the message that ends the run.
+      this.labelCurrentAction.Visible = partitioner != null && partitioner.WasError;
       this.lineDetails.Visible = false;
       this.progressCopy.Visible = false;
       this.lineTitle.BringToFront();
