@@ -114,6 +114,7 @@ namespace SpmGuiExe.Tests
 			}
 			Assert.Equal("FG3 PRIMARY FG3 FG4", Filegroups);
 			Assert.Equal(new long[] { 2, 3, 1, 2 }, Rows("dbo.Orders"));
+			Assert.Equal("IX_Orders_Customer PK_Orders", string.Join(" ", Orders.Indexes.Cast<DbIndex>().Select(i => i.Name).OrderBy(n => n)));
 		}
 
 		[Fact]

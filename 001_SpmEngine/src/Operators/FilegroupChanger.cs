@@ -185,7 +185,9 @@ namespace SpmEngine.Operators
             {
                 DbTable table = Tables[i];
                 ObjKey pt = TempPartitionTables[i];
-                S = table.TableCreationScript(table.ObjKey, psNew2, table.PartitioningColumn.Name, table.ClusteredIndex);
+                // The clustered index is added on its own, so that a primary key keeps its name.
+                S = table.TableCreationScript(table.ObjKey, psNew2, table.PartitioningColumn.Name, null);
+                if (table.ClusteredIndex != null) S += table.ClusteredIndex.SeparateScript(table.ObjKey, psNew2, table.PartitioningColumn.Name, false);
                 if (!ExecuteScriptNonQuery(S)) return false;
                 // Every partition now sits on the same filegroup in both tables, so the whole
                 // table returns by metadata switches alone.
@@ -193,6 +195,9 @@ namespace SpmEngine.Operators
                 {
                     if (!SwitchAtomic(pt, j + 1, table.ObjKey, j + 1)) return false;
                 }
+                // The other indexes follow the switches, which are refused into a table that has an
+                // index its source lacks.
+                if (!AddIndexes(table.ObjKey, table.Indexes, false, false)) return false;
                 S = Scripter.DropTable(TempPartitionTables[i]);
                 if (!ExecuteScriptNonQuery(S)) return false;
             }
