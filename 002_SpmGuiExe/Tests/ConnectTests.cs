@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
 using CommonUI;
@@ -171,11 +170,7 @@ namespace SpmGuiExe.Tests
 			form.listPartitions.Focus();
 			form.listPartitions.CurrentRow = 0;
 			int keys = env.Db.ForeignKeys.Count;
-			using (var c = new SqlConnection("server=" + host + ";database=SpmDemo;User ID=spm;Password=Spm#Demo1;pooling=false"))
-			{
-				c.Open();
-				new SqlCommand("INSERT INTO [dbo].[Orders] VALUES (50, 1, 1.00)", c).ExecuteNonQuery();
-			}
+			server.Exec("INSERT INTO [dbo].[Orders] VALUES (50, 1, 1.00)");
 			form.menuActionsRefresh.PerformClick();
 			TopDbObject now = form.boxObjects.SelectedObject;
 			Assert.NotSame(orders, now);

@@ -86,15 +86,6 @@ namespace SpmGuiExe.Tests
 			}
 		}
 
-		void Exec(string sql)
-		{
-			using (var c = new SqlConnection("server=" + server.Host + ";database=SpmDemo;User ID=spm;Password=Spm#Demo1;pooling=false"))
-			{
-				c.Open();
-				new SqlCommand(sql, c).ExecuteNonQuery();
-			}
-		}
-
 		static object[] Bounds(PartitionFunction f)
 		{
 			return Enumerable.Range(0, f.Bounds.Count).Select(i => f.Bounds[i]).ToArray();
@@ -249,7 +240,7 @@ namespace SpmGuiExe.Tests
 			Assert.Equal("psOrders", env.Db.Tables["dbo.Invoices"].PartitionScheme.Name);
 			Assert.Equal(new long[] { 4, 0, 0, 0 }, Rows("dbo.Invoices"));
 			Assert.Contains(env.Db.ForeignKeys.Cast<DbForeignKey>(), k => k.Name == "FK_Invoices_Customers" && k.Table == env.Db.Tables["dbo.Invoices"]);
-			Assert.Equal(547, Assert.Throws<SqlException>(() => Exec("INSERT INTO [dbo].[Invoices] VALUES (5, 99, 1.00)")).Number);
+			Assert.Equal(547, Assert.Throws<SqlException>(() => server.Exec("INSERT INTO [dbo].[Invoices] VALUES (5, 99, 1.00)")).Number);
 
 			Then<PartitionForm>(f =>
 			{
@@ -270,9 +261,9 @@ namespace SpmGuiExe.Tests
 		public void PartitioningATableOfTheTrialSizeLimitIsRefused()
 		{
 			// 2560 used pages (20 MB) is the trial limit: 2600 rows of a char(8000) column pass it.
-			Exec("CREATE TABLE [dbo].[Big]([Id] int NOT NULL PRIMARY KEY, [Pad] char(8000) NULL)");
+			server.Exec("CREATE TABLE [dbo].[Big]([Id] int NOT NULL PRIMARY KEY, [Pad] char(8000) NULL)");
 			for (int k = 0; k < 3; k++)
-				Exec("INSERT INTO [dbo].[Big] ([Id]) VALUES " + string.Join(", ", Enumerable.Range(k * 1000, k < 2 ? 1000 : 600).Select(i => "(" + i + ")")));
+				server.Exec("INSERT INTO [dbo].[Big] ([Id]) VALUES " + string.Join(", ", Enumerable.Range(k * 1000, k < 2 ? 1000 : 600).Select(i => "(" + i + ")")));
 			env.Refresh();
 			int functions = env.Db.Functions.Count, schemes = env.Db.Schemes.Count, tables = env.Db.Tables.Count;
 			string title = null, message = null;

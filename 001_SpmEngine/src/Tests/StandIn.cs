@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 
 namespace SpmEngine.Tests
@@ -27,6 +28,16 @@ namespace SpmEngine.Tests
 			var ci = new ConnectInfo();
 			ci.Server = Host; ci.Login = "spm"; ci.Password = password; ci.Database = database;
 			return ci;
+		}
+
+		/// <summary>Runs one statement on SpmDemo as the seed's SQL login.</summary>
+		public void Exec(string sql)
+		{
+			using (var c = new SqlConnection("server=" + Host + ";database=SpmDemo;User ID=spm;Password=Spm#Demo1;pooling=false"))
+			{
+				c.Open();
+				new SqlCommand(sql, c).ExecuteNonQuery();
+			}
 		}
 
 		public void Dispose() { server.Stop(); }

@@ -27,11 +27,7 @@ namespace SpmEngine.Tests
 			using (var bad = new Database(Info("SpmDemo", "wrong")))
 				Assert.Equal(18456, bad.Open().Exception.Number);
 
-			using (var c = new SqlConnection("server=" + server.Host + ";database=SpmDemo;User ID=spm;Password=Spm#Demo1;pooling=false"))
-			{
-				c.Open();
-				new SqlCommand("CREATE PARTITION SCHEME psAll AS PARTITION pfOrders ALL TO ([PRIMARY])", c).ExecuteNonQuery();
-			}
+			server.Exec("CREATE PARTITION SCHEME psAll AS PARTITION pfOrders ALL TO ([PRIMARY])");
 			using (var db = new Database(Info("SpmDemo", "Spm#Demo1")))
 			{
 				Assert.Null(db.Open());
