@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -105,6 +106,10 @@ namespace SpmGuiExe.Tests
 		[Fact]
 		public void MiddleAndEdgePartitionsMoveToAnotherFilegroupWithAllRows()
 		{
+			server.Exec("ALTER TABLE [dbo].[Orders] ADD CONSTRAINT [CK_Orders_Amount] CHECK ([Amount] >= 0)");
+			server.Exec("ALTER TABLE [dbo].[Orders] ADD CONSTRAINT [FK_Orders_Customers] FOREIGN KEY ([CustomerId]) REFERENCES [dbo].[Customers]([CustomerId])");
+			server.Exec("CREATE TRIGGER [dbo].[trOrders_Audit] ON [dbo].[Orders] AFTER INSERT AS SET NOCOUNT ON");
+			env.Refresh();
 			foreach (var move in new[] { Tuple.Create(1, "PRIMARY"), Tuple.Create(0, "FG3") })
 			{
 				Select(Orders, move.Item1);
@@ -115,6 +120,9 @@ namespace SpmGuiExe.Tests
 			Assert.Equal("FG3 PRIMARY FG3 FG4", Filegroups);
 			Assert.Equal(new long[] { 2, 3, 1, 2 }, Rows("dbo.Orders"));
 			Assert.Equal("IX_Orders_Customer PK_Orders", string.Join(" ", Orders.Indexes.Cast<DbIndex>().Select(i => i.Name).OrderBy(n => n)));
+			Assert.Equal(547, Assert.Throws<SqlException>(() => server.Exec("INSERT INTO [dbo].[Orders] VALUES (30, 99, 1.00)")).Number);
+			Assert.Equal(547, Assert.Throws<SqlException>(() => server.Exec("INSERT INTO [dbo].[Orders] VALUES (40, 1, -5.00)")).Number);
+			server.Exec("DROP TRIGGER [dbo].[trOrders_Audit]"); // refused with 3701 if it was not created again
 		}
 
 		[Fact]

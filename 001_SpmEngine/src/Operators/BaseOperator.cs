@@ -293,7 +293,7 @@ namespace SpmEngine.Operators
 		}
 		#endregion
 
-		#region Retrieve & Restore checks
+		#region Retrieve & Restore checks and triggers
 		protected bool RetrieveChecks(ObjKey objKey, out StringCollection names)
 		{
 			StringCollection definitions;			
@@ -350,6 +350,50 @@ namespace SpmEngine.Operators
 				if (!ExecuteScriptNonQuery(script))
 					return false;
 			}
+			return true;
+		}
+		protected string GetTriggersTextScript(DbTable table)
+		{	
+			string script = string.Format("SELECT object_definition(object_id) AS text FROM sys.triggers WHERE parent_id = object_id('{0}')", table.FullNameQuoted.Replace("'", "''"));
+			return script;
+		}	
+
+		protected bool RetrieveTriggers(DbTable table, out StringCollection arrTriggers)
+		{
+			string script = GetTriggersTextScript(table);
+
+			object ro = ExecuteScriptReader(script, "Triggers");
+
+			arrTriggers = new StringCollection();
+			if (!(ro is IDataReader))
+			{
+				OnFailed((SqlErrorInfo)ro);
+				return false;
+			}
+			
+			using (IDataReader reader = (IDataReader)ro)
+			{
+				while (reader.Read())
+				{
+					string triggerText = (reader["text"] as string);
+
+					if (triggerText != null)
+						arrTriggers.Add(triggerText);
+				}
+			}	
+
+			return true;
+		}
+
+		protected bool RestoreTriggers(StringCollection arrTriggers)
+		{
+			foreach (string triggerText in arrTriggers)
+			{
+				string script = triggerText;
+				if (!ExecuteScriptNonQuery(script)) 
+					return false;
+			}
+
 			return true;
 		}
 		#endregion

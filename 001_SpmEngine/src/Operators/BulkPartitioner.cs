@@ -179,7 +179,7 @@ namespace SpmEngine.Operators
 			// Checks and triggers are read now because dropping the source table in Finishing
 			// removes them along with it.
 			if (!RetrieveChecks(Table.ObjKey, out arrCheckNames, out arrCheckDefinitions)) return false;
-			if (!RetrieveTriggers()) return false;
+			if (!RetrieveTriggers(Table, out arrTriggers)) return false;
 
 			CommitTransaction();
 
@@ -255,7 +255,7 @@ namespace SpmEngine.Operators
 			// renamed back to the clustered index's name.
 			if (!RestorePkName(ClusteredIndex)) return false;
 			if (!RestoreFKeys()) return false;
-			if (!RestoreTriggers()) return false;
+			if (!RestoreTriggers(arrTriggers)) return false;
 			if (!RestoreChecks(Table.Schema, Table.Name, arrCheckNames, arrCheckDefinitions)) return false;
 
 			SetRecoveryModel("FULL");
@@ -380,13 +380,6 @@ namespace SpmEngine.Operators
 			return script;
 		}
 
-		private string GetTriggersTextScript()
-		{	
-			string script = string.Format("SELECT object_definition(object_id) AS text FROM sys.triggers WHERE parent_id = object_id('{0}')", Table.FullNameQuoted.Replace("'", "''"));
-			return script;
-		}	
-
-
 		private string SelectLimits(DbColumn column)
 		{
 			LimitType limit;
@@ -442,45 +435,6 @@ namespace SpmEngine.Operators
 
 			return true;
 		}
-		private bool RetrieveTriggers()
-		{
-			string script = GetTriggersTextScript();
-
-			object ro = ExecuteScriptReader(script, "Triggers");
-
-			if (!(ro is IDataReader))
-			{
-				OnFailed((SqlErrorInfo)ro);
-				return false;
-			}
-			
-			arrTriggers = new StringCollection();
-			using (IDataReader reader = (IDataReader)ro)
-			{
-				while (reader.Read())
-				{
-					string triggerText = (reader["text"] as string);
-
-					if (triggerText != null)
-						arrTriggers.Add(triggerText);
-				}
-			}	
-
-			return true;
-		}
-
-		private bool RestoreTriggers()
-		{
-			foreach (string triggerText in arrTriggers)
-			{
-				string script = triggerText;
-				if (!ExecuteScriptNonQuery(script)) 
-					return false;
-			}
-
-			return true;
-		}
-
 		private bool RestoreFKeys()
 		{
 			// Enabled keys that the table itself holds went with DROP TABLE and are created again.

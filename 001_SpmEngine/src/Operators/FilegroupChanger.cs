@@ -137,6 +137,8 @@ namespace SpmEngine.Operators
             }
             S = psNew.CreationScript;
             if (!ExecuteScriptNonQuery(S)) return false;
+            // What else each table holds goes with DROP TABLE, so it is read first and created again at the end.
+            StringCollection[] checkNames = new StringCollection[Tables.Count], checkDefinitions = new StringCollection[Tables.Count], triggers = new StringCollection[Tables.Count];
             //создать новые таблицы
             for (int i = 0; i < Tables.Count; i++)
             {
@@ -164,6 +166,7 @@ namespace SpmEngine.Operators
                     }
                 }
                 //удалить старые таблицы
+                if (!RetrieveChecks(table.ObjKey, out checkNames[i], out checkDefinitions[i]) || !RetrieveTriggers(table, out triggers[i])) return false;
                 S = Scripter.DropTable(table.ObjKey);
                 if (!ExecuteScriptNonQuery(S)) return false;
             }
@@ -198,6 +201,9 @@ namespace SpmEngine.Operators
                 // The other indexes follow the switches, which are refused into a table that has an
                 // index its source lacks.
                 if (!AddIndexes(table.ObjKey, table.Indexes, false, false)) return false;
+                if (!RestoreChecks(table.Schema, table.Name, checkNames[i], checkDefinitions[i]) || !RestoreTriggers(triggers[i])) return false;
+                foreach (DbForeignKey foreign in Db.ForeignKeys)
+                    if (foreign.Table == table && !foreign.Disabled && !ExecuteScriptNonQuery(foreign.CreationScript)) return false;
                 S = Scripter.DropTable(TempPartitionTables[i]);
                 if (!ExecuteScriptNonQuery(S)) return false;
             }
