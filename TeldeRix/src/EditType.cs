@@ -6,9 +6,7 @@ namespace TeldeRix
 	/// </summary>
 	public enum EditType
 	{
-		None, TextBox, ComboBox, ComboBoxList, TextButton,
-		// Other names callers use for the drop-down list that takes no typed text.
-		List = ComboBoxList, DropList = ComboBoxList
+		None, TextBox, ComboBox, ComboBoxList, TextButton
 	}
 	#endregion
 }

@@ -245,7 +245,7 @@ namespace SpmGuiExe
 			if (grid.Columns.Count == 0)
 			{
 				grid.Columns.Add (new yoColumn("Column Name", 150));
-				grid.Columns.Add (new yoColumn("Sort Order", 100, EditType.List, true));
+				grid.Columns.Add (new yoColumn("Sort Order", 100, EditType.ComboBoxList, true));
 				grid.Columns[1].ComboItems = new string[]{S_ASC, S_DESC};
 			}
 			grid.Clear();

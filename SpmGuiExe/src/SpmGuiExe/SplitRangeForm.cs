@@ -398,7 +398,7 @@ namespace SpmGuiExe
 					grid.TabIndex = comboFgs.TabIndex;
 
 					grid.Columns.Add(new yoColumn("Scheme", 200));
-					yoColumn fgCol = new yoColumn("Filegroup", 150, EditType.DropList, true); 
+					yoColumn fgCol = new yoColumn("Filegroup", 150, EditType.ComboBoxList, true); 
 					grid.Columns.Add(fgCol);
 					fgCol.DockFill = true;
 					fgCol.ComboItems = Fgs;
