@@ -28,34 +28,7 @@ namespace SpmEngine {
         Char = 0xaf,
         NVarChar = 0xe7,
         NChar = 0xef,
-        Unknown = 0,
-        // Other spellings used by the GUI, each equal to the member above.
-        None = Unknown,
-        Variant = SqlVariant,
-        DbTinyInt = TinyInt,
-        DbSmallInt = SmallInt,
-        DbInt = Int,
-        DbBigInt = BigInt,
-        DbReal = Real,
-        DbFloat = Float,
-        DbMoney = Money,
-        DbSmallMoney = SmallMoney,
-        DbDecimal = Decimal,
-        DbNumeric = Numeric,
-        DbDateTime = DateTime,
-        DbSmallDateTime = SmallDateTime,
-        tinyint = TinyInt,
-        smallint = SmallInt,
-        @int = Int,
-        bigint = BigInt,
-        real = Real,
-        @float = Float,
-        money = Money,
-        smallmoney = SmallMoney,
-        @decimal = Decimal,
-        numeric = Numeric,
-        datetime = DateTime,
-        smalldatetime = SmallDateTime
+        Unknown = 0
     }
 
     /// <summary>

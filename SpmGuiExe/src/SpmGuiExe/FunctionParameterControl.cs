@@ -313,7 +313,7 @@ namespace SpmGuiExe
 		private void comboTypes_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			// Runs before the range check, so an empty selection still hides or shows fields based
-			// on SelectedDataType being None.
+			// on SelectedDataType being Unknown.
 			ShowHideControls();
 
 			int index = comboTypes.SelectedIndex;
@@ -369,7 +369,7 @@ namespace SpmGuiExe
 		#endregion
 
 		/// <summary>
-		/// False for None, UniqueIdentifier, SqlVariant, Bit and the binary and character types;
+		/// False for Unknown, UniqueIdentifier, SqlVariant, Bit and the binary and character types;
 		/// true for every other type.
 		/// </summary>
 		public bool CanSetRange
@@ -378,7 +378,7 @@ namespace SpmGuiExe
 			{
 				switch( this.SelectedDataType )
 				{
-					case SqlDataType.None:
+					case SqlDataType.Unknown:
 					case SqlDataType.UniqueIdentifier:
 					case SqlDataType.SqlVariant:
 					case SqlDataType.Bit:
@@ -401,7 +401,7 @@ namespace SpmGuiExe
 			{
 				int index = comboTypes.SelectedIndex;
 				
-				if( index < 0 || index >= dataTypes.Length ) return SqlDataType.None;
+				if( index < 0 || index >= dataTypes.Length ) return SqlDataType.Unknown;
 
 				return dataTypes[index];
 			}
@@ -414,8 +414,8 @@ namespace SpmGuiExe
 			{
 				SqlDataType type = SelectedDataType;
 
-				// None means no valid selection, so the array is not indexed.
-				if( type == SqlDataType.None ) return 0;
+				// Unknown means no valid selection, so the array is not indexed.
+				if( type == SqlDataType.Unknown ) return 0;
 
 				return aLengths[comboTypes.SelectedIndex ];
 			}
@@ -499,8 +499,8 @@ namespace SpmGuiExe
 			DbColumn res;
 			int index = comboTypes.SelectedIndex;
 
-			// With no selection the result has type None and length 0.
-			if( index < 0 || index >= dataTypes.Length ) return new DbColumn( String.Empty, SqlDataType.None, 0 );
+			// With no selection the result has type Unknown and length 0.
+			if( index < 0 || index >= dataTypes.Length ) return new DbColumn( String.Empty, SqlDataType.Unknown, 0 );
 
 			res = new DbColumn( String.Empty, dataTypes[index], aLengths[index] );
 			res.Precision	= aPrecisions[index];

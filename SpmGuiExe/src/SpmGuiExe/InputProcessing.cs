@@ -53,7 +53,7 @@ namespace SpmGuiExe
 				case SqlDataType.UniqueIdentifier:
 					return InputFormat.Guid;
 
-				case SqlDataType.Variant:
+				case SqlDataType.SqlVariant:
 					return InputFormat.All;
 				
 				default:
@@ -330,7 +330,7 @@ namespace SpmGuiExe
 
 					case SqlDataType.DateTime:
 					case SqlDataType.SmallDateTime:
-					case SqlDataType.Variant:
+					case SqlDataType.SqlVariant:
 						// Date and variant columns are expected to come through a DateTimePicker
 						// or not at all; this exception escapes the catch blocks below.
 						throw new NotSupportedException( ( (int)type ).ToString() );

@@ -285,14 +285,14 @@ namespace SpmGuiExe
 			{
 				// For these types the default mode on the first visit is one-by-one entry, with
 				// even steps available.
-				case SqlDataType.tinyint:
-				case SqlDataType.smallint:
-				case SqlDataType.@real:
-				case SqlDataType.money:
-				case SqlDataType.@float:
-				case SqlDataType.@decimal:
-				case SqlDataType.numeric:
-				case SqlDataType.smallmoney:
+				case SqlDataType.TinyInt:
+				case SqlDataType.SmallInt:
+				case SqlDataType.Real:
+				case SqlDataType.Money:
+				case SqlDataType.Float:
+				case SqlDataType.Decimal:
+				case SqlDataType.Numeric:
+				case SqlDataType.SmallMoney:
 					{
 						this.controlRegularRange.SetParameterType(Parameter);
 
@@ -305,10 +305,10 @@ namespace SpmGuiExe
 						break;
 					}
 				// For these types the default mode on the first visit is even steps.
-				case SqlDataType.@int:
-				case SqlDataType.smalldatetime:
-				case SqlDataType.datetime:
-				case SqlDataType.bigint:
+				case SqlDataType.Int:
+				case SqlDataType.SmallDateTime:
+				case SqlDataType.DateTime:
+				case SqlDataType.BigInt:
 					{
 						this.controlRegularRange.SetParameterType(Parameter);
 

@@ -168,8 +168,8 @@ namespace SpmGuiExe {
 		public void SetParameterType(SpmEngine.DbColumn parameter) {
 			Parameter = parameter;
 			switch(Parameter.SqlType) {
-				case SqlDataType.DbSmallDateTime:
-				case SqlDataType.DbDateTime:
+				case SqlDataType.SmallDateTime:
+				case SqlDataType.DateTime:
 					IsDateEdited = true;
 					break;
 				default:
@@ -178,23 +178,23 @@ namespace SpmGuiExe {
 			}
 			formatStart = InputProcessing.GetInputFormat(Parameter.SqlType);
 			switch(Parameter.SqlType) {
-				case SpmEngine.SqlDataType.DbTinyInt:
-				case SpmEngine.SqlDataType.DbSmallInt:
-				case SpmEngine.SqlDataType.DbInt:
-				case SpmEngine.SqlDataType.DbBigInt:
-				case SpmEngine.SqlDataType.DbSmallDateTime:
-				case SpmEngine.SqlDataType.DbDateTime:
+				case SpmEngine.SqlDataType.TinyInt:
+				case SpmEngine.SqlDataType.SmallInt:
+				case SpmEngine.SqlDataType.Int:
+				case SpmEngine.SqlDataType.BigInt:
+				case SpmEngine.SqlDataType.SmallDateTime:
+				case SpmEngine.SqlDataType.DateTime:
 				// Integer, date and unknown types take a whole-number size; only the fractional
 				// numeric types allow a decimal size.
 				default:
 					formatSize = InputFormat.UnsignedIntNumber;
 					break;
-				case SpmEngine.SqlDataType.DbReal:
-				case SpmEngine.SqlDataType.DbMoney:
-				case SpmEngine.SqlDataType.DbFloat:
-				case SpmEngine.SqlDataType.DbDecimal:
-				case SpmEngine.SqlDataType.DbNumeric:
-				case SpmEngine.SqlDataType.DbSmallMoney:
+				case SpmEngine.SqlDataType.Real:
+				case SpmEngine.SqlDataType.Money:
+				case SpmEngine.SqlDataType.Float:
+				case SpmEngine.SqlDataType.Decimal:
+				case SpmEngine.SqlDataType.Numeric:
+				case SpmEngine.SqlDataType.SmallMoney:
 					formatSize = InputFormat.UnsignedFloatNumber;
 					break;
 			}
@@ -246,22 +246,22 @@ namespace SpmGuiExe {
 			} else {
 				textCount.Text = "10";
 				switch(Parameter.SqlType) {
-					case SpmEngine.SqlDataType.DbTinyInt:
+					case SpmEngine.SqlDataType.TinyInt:
 						textSize.Text = "10";
 						break;
-					case SpmEngine.SqlDataType.DbSmallInt:
-					case SpmEngine.SqlDataType.DbReal:
-					case SpmEngine.SqlDataType.DbMoney:
-					case SpmEngine.SqlDataType.DbFloat:
-					case SpmEngine.SqlDataType.DbDecimal:
-					case SpmEngine.SqlDataType.DbNumeric:
-					case SpmEngine.SqlDataType.DbSmallMoney:
+					case SpmEngine.SqlDataType.SmallInt:
+					case SpmEngine.SqlDataType.Real:
+					case SpmEngine.SqlDataType.Money:
+					case SpmEngine.SqlDataType.Float:
+					case SpmEngine.SqlDataType.Decimal:
+					case SpmEngine.SqlDataType.Numeric:
+					case SpmEngine.SqlDataType.SmallMoney:
 						textSize.Text = "1000";
 						break;
-					case SpmEngine.SqlDataType.DbInt:
+					case SpmEngine.SqlDataType.Int:
 						textSize.Text = "10000";
 						break;
-					case SpmEngine.SqlDataType.DbBigInt:
+					case SpmEngine.SqlDataType.BigInt:
 						textSize.Text = "1000000";
 						break;
 					default:
@@ -378,35 +378,35 @@ namespace SpmGuiExe {
 				return value;				
 			}
 			switch(Parameter.SqlType) {
-				case SpmEngine.SqlDataType.DbTinyInt:
+				case SpmEngine.SqlDataType.TinyInt:
 					byte btsize = InputProcessing.GetByte(textSize);
 					byte btstart = InputProcessing.GetByte(textStart);
 					// Arithmetic runs in int and a result above 255 stays at 255, the top of the
 					// type; e.g. start 250, size 10, index 1 gives 255.
 					return (byte)Math.Min(btstart + partitionID * btsize, byte.MaxValue);
-				case SpmEngine.SqlDataType.DbSmallInt:
+				case SpmEngine.SqlDataType.SmallInt:
 					short stsize = InputProcessing.GetShort(textSize);
 					short ststart = InputProcessing.GetShort(textStart);
 					// Computed in int and cast to short, so results beyond the short range wrap.
 					return (short)(ststart + partitionID * stsize);
-				case SpmEngine.SqlDataType.DbInt:
+				case SpmEngine.SqlDataType.Int:
 					int itsize = InputProcessing.GetInt(textSize);
 					int itstart = InputProcessing.GetInt(textStart);
 					// Plain int arithmetic, which wraps on overflow in an unchecked context.
 					return itstart + partitionID * itsize;
-				case SpmEngine.SqlDataType.DbBigInt:
+				case SpmEngine.SqlDataType.BigInt:
 					long lnsize = InputProcessing.GetLong(textSize);
 					long lngstart = InputProcessing.GetLong(textStart);
 					return (long)(lngstart + partitionID * lnsize);
-				case SpmEngine.SqlDataType.DbReal:
-				case SpmEngine.SqlDataType.DbFloat:
+				case SpmEngine.SqlDataType.Real:
+				case SpmEngine.SqlDataType.Float:
 					double dbsize = InputProcessing.GetDouble(textSize);
 					double dbstart = InputProcessing.GetDouble(textStart);
 					return (double)(dbstart + partitionID * dbsize);
-				case SpmEngine.SqlDataType.DbMoney:
-				case SpmEngine.SqlDataType.DbDecimal:
-				case SpmEngine.SqlDataType.DbNumeric:
-				case SpmEngine.SqlDataType.DbSmallMoney:
+				case SpmEngine.SqlDataType.Money:
+				case SpmEngine.SqlDataType.Decimal:
+				case SpmEngine.SqlDataType.Numeric:
+				case SpmEngine.SqlDataType.SmallMoney:
 					decimal dsize = InputProcessing.GetDecimal(textSize);
 					decimal dstart = InputProcessing.GetDecimal(textStart);
 					return dstart + partitionID * dsize;
@@ -419,8 +419,8 @@ namespace SpmGuiExe {
 		public void SetBounds(object lower, object upper) {
 			dont_raise_rangeChanged = true;
 			switch(Parameter.SqlType) {
-				case SpmEngine.SqlDataType.DbSmallDateTime:
-				case SpmEngine.SqlDataType.DbDateTime:
+				case SpmEngine.SqlDataType.SmallDateTime:
+				case SpmEngine.SqlDataType.DateTime:
 					System.DateTime start = (System.DateTime)lower;
 					// Both ends are snapped to the first of their month, so days and times are
 					// dropped.
@@ -460,7 +460,7 @@ namespace SpmGuiExe {
 					((System.Windows.Forms.DateTimePicker)textStart).Value = start;
 					textCount.Text = counter.ToString();
 					break;
-				case SpmEngine.SqlDataType.DbInt:
+				case SpmEngine.SqlDataType.Int:
 					int itLenth = (int)upper - (int)lower;
 					textStart.Text = lower.ToString();
 					textCount.Text = "10";
@@ -468,7 +468,7 @@ namespace SpmGuiExe {
 					// least the whole span; e.g. 0 to 95 gives size 10.
 					textSize.Text = System.Math.Ceiling(itLenth / 10.0).ToString();
 					break;
-				case SpmEngine.SqlDataType.DbBigInt:
+				case SpmEngine.SqlDataType.BigInt:
 					long ltLength = (long)upper - (long)lower;
 					textStart.Text = lower.ToString();
 					textCount.Text = "10";
@@ -490,21 +490,21 @@ namespace SpmGuiExe {
 					return ((System.Windows.Forms.DateTimePicker)textStart).Value;
 				}
 				switch(Parameter.SqlType) {
-					case SpmEngine.SqlDataType.DbTinyInt:
+					case SpmEngine.SqlDataType.TinyInt:
 						return InputProcessing.GetByte(textStart);
-					case SpmEngine.SqlDataType.DbSmallInt:
+					case SpmEngine.SqlDataType.SmallInt:
 						return InputProcessing.GetShort(textStart);
-					case SpmEngine.SqlDataType.DbInt:
+					case SpmEngine.SqlDataType.Int:
 						return InputProcessing.GetInt(textStart);
-					case SpmEngine.SqlDataType.DbBigInt:
+					case SpmEngine.SqlDataType.BigInt:
 						return InputProcessing.GetLong(textStart);
-					case SpmEngine.SqlDataType.DbReal:
-					case SpmEngine.SqlDataType.DbFloat:
+					case SpmEngine.SqlDataType.Real:
+					case SpmEngine.SqlDataType.Float:
 						return InputProcessing.GetDouble(textStart);
-					case SpmEngine.SqlDataType.DbMoney:
-					case SpmEngine.SqlDataType.DbDecimal:
-					case SpmEngine.SqlDataType.DbNumeric:
-					case SpmEngine.SqlDataType.DbSmallMoney:
+					case SpmEngine.SqlDataType.Money:
+					case SpmEngine.SqlDataType.Decimal:
+					case SpmEngine.SqlDataType.Numeric:
+					case SpmEngine.SqlDataType.SmallMoney:
 						return InputProcessing.GetDecimal(textStart);
 					default:
 						throw new System.NotSupportedException(((int)Parameter.SqlType).ToString());
@@ -520,21 +520,21 @@ namespace SpmGuiExe {
 					return InputProcessing.GetInt(textSize);
 				}
 				switch(Parameter.SqlType) {
-					case SpmEngine.SqlDataType.DbTinyInt:
+					case SpmEngine.SqlDataType.TinyInt:
 						return InputProcessing.GetByte(textSize);
-					case SpmEngine.SqlDataType.DbSmallInt:
+					case SpmEngine.SqlDataType.SmallInt:
 						return InputProcessing.GetShort(textSize);
-					case SpmEngine.SqlDataType.DbInt:
+					case SpmEngine.SqlDataType.Int:
 						return InputProcessing.GetInt(textSize);
-					case SpmEngine.SqlDataType.DbBigInt:
+					case SpmEngine.SqlDataType.BigInt:
 						return InputProcessing.GetLong(textSize);
-					case SpmEngine.SqlDataType.DbReal:
-					case SpmEngine.SqlDataType.DbFloat:
+					case SpmEngine.SqlDataType.Real:
+					case SpmEngine.SqlDataType.Float:
 						return InputProcessing.GetDouble(textSize);
-					case SpmEngine.SqlDataType.DbMoney:
-					case SpmEngine.SqlDataType.DbDecimal:
-					case SpmEngine.SqlDataType.DbNumeric:
-					case SpmEngine.SqlDataType.DbSmallMoney:
+					case SpmEngine.SqlDataType.Money:
+					case SpmEngine.SqlDataType.Decimal:
+					case SpmEngine.SqlDataType.Numeric:
+					case SpmEngine.SqlDataType.SmallMoney:
 						return InputProcessing.GetDecimal(textSize);
 					default:
 						throw new System.NotSupportedException(((int)Parameter.SqlType).ToString());
