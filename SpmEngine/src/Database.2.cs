@@ -46,10 +46,6 @@ namespace SpmEngine {
         /// <summary>
         /// Both left and right limits.
         /// </summary>
-        MinMax,
-        /// <summary>
-        /// The GUI's name for MinMax.
-        /// </summary>
-        ALWAYS = MinMax
+        MinMax
     }
 }

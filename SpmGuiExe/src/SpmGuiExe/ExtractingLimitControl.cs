@@ -158,7 +158,7 @@ namespace SpmGuiExe
 		void get_limits_func()
 		{
 			ShortScripter scripter = new ShortScripter();
-			string sqlLimit = scripter.GetLimitsScript(Table, this.Parameter, LimitType.ALWAYS);
+			string sqlLimit = scripter.GetLimitsScript(Table, this.Parameter, LimitType.MinMax);
 			object dr = Db.ExecuteScriptReader(sqlLimit);
 			// Invoke marshals the result back to the UI thread, because the labels, button and
 			// page controls may only be touched there. If the control is disposed before the query
