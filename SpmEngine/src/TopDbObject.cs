@@ -26,13 +26,7 @@ namespace SpmEngine {
     public enum FormatType {
         Script,
         Display,
-        Input,
-        // Other spellings: text shown to the user is Display, SQL literal text is Script.
-        Inner = Display,
-        SoftwareType = Display,
-        USER = Display,
-        FullDateTime = Display,
-        SqlView = Script
+        Input
     }
 
     public enum OperationState {

@@ -74,7 +74,7 @@ namespace SpmGuiExe {
                 g.DrawString(year, fontBoundValue, brushBoundText, offset, top + 12,
                              Painting.Sfs.CenterCenter);
             } else {
-                txt = GenOptions.Inst.ValueToString(val, Function.Parameter.SqlType, FormatType.Inner);
+                txt = GenOptions.Inst.ValueToString(val, Function.Parameter.SqlType, FormatType.Display);
                 g.DrawString(txt, fontBoundValue, brushBoundText, offset, top, Painting.Sfs.CenterCenter);
             }
         }

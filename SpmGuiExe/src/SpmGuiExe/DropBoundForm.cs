@@ -113,7 +113,7 @@ namespace SpmGuiExe
 			// Order must match the gaps in txt: value, function name, schemes, tables, condition
 			// are placed after txt[0] through txt[4].
 			string[] texts = new string[] {
-											  GenOptions.Inst.ValueToString(Function.Bounds[BoundID], Function.Parameter.SqlType, FormatType.SoftwareType), // 0
+											  GenOptions.Inst.ValueToString(Function.Bounds[BoundID], Function.Parameter.SqlType, FormatType.Display), // 0
 											  Function.FullName,
 											  schemes,
 											  tables,

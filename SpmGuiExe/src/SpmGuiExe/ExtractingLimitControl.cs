@@ -225,8 +225,8 @@ namespace SpmGuiExe
 			{
 				SetButtonVisible(false);
 								
-				string min = SpmEngine.GenOptions.Inst.ValueToString(lower, this.Parameter.SqlType,  FormatType.USER);
-				string max = SpmEngine.GenOptions.Inst.ValueToString(upper, this.Parameter.SqlType,  FormatType.USER);
+				string min = SpmEngine.GenOptions.Inst.ValueToString(lower, this.Parameter.SqlType,  FormatType.Display);
+				string max = SpmEngine.GenOptions.Inst.ValueToString(upper, this.Parameter.SqlType,  FormatType.Display);
 				string[] parts = new string[] 
 				{ "Minimum table value: ", min, "\nMaximum table value: ", max };
 

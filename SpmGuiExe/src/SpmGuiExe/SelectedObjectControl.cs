@@ -514,7 +514,7 @@ namespace SpmGuiExe
 			if (value == null)
 				return string.Empty;
 
-			return GenOptions.Inst.ValueToString(value, this.Function.Parameter.SqlType, FormatType.FullDateTime);
+			return GenOptions.Inst.ValueToString(value, this.Function.Parameter.SqlType, FormatType.Display);
 		}
 
 		private void SetBoundDetails(TopDbObject dbObject, object oValue)
@@ -529,7 +529,7 @@ namespace SpmGuiExe
 				return;
 			}
 
-			this.textBoundary.Text = GenOptions.Inst.ValueToString(oValue, this.Function.Parameter.SqlType, FormatType.FullDateTime);
+			this.textBoundary.Text = GenOptions.Inst.ValueToString(oValue, this.Function.Parameter.SqlType, FormatType.Display);
 		}
 
 		private void SetPanelsTop(int top)

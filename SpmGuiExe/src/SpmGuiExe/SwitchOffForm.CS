@@ -607,7 +607,7 @@ namespace SpmGuiExe {
 			object lo = fn.GetBoundForPartition(TargetPartitionID, true);
 
 			textLowerBound.Text = (lo == null) ? "(none)" :
-						GenOptions.Inst.ValueToString(lo, fn.Parameter.SqlType, FormatType.SqlView);
+						GenOptions.Inst.ValueToString(lo, fn.Parameter.SqlType, FormatType.Script);
 
 			// Determining and displaying the Upper boundary:
 
@@ -622,7 +622,7 @@ namespace SpmGuiExe {
 				hi = Table.Function.GetBoundForPartition(SourcePartitionID, false);
 			}
 			textUpperBound.Text = (hi == null) ? "(none)" :
-						GenOptions.Inst.ValueToString(hi, fn.Parameter.SqlType, FormatType.SqlView);
+						GenOptions.Inst.ValueToString(hi, fn.Parameter.SqlType, FormatType.Script);
 		}
 
 		private void Form_HelpRequested(object sender, HelpEventArgs hlpevent) {
