@@ -13,15 +13,7 @@ namespace SpmEngine {
         SplitRange,
         ChangeFg,
         DropBound,
-        CreateTemplate,
-        // Other spellings of the members above, used by the GUI; each equals the member Text
-        // switches on.
-        PartitionSwitchIn = SwitchIn,
-        PartitionSwitchOff = SwitchOff,
-        ChangeFileGroup = ChangeFg,
-        ChangeFilegroup = ChangeFg,
-        DropBoundary = DropBound,
-        CreateStagingTable = CreateTemplate
+        CreateTemplate
     }
     public enum FormatType {
         Script,

@@ -106,7 +106,7 @@ namespace SpmGuiExe.Tests
 		{
 			Select(Orders, -1, 0);
 			OnDialog<DropBoundForm>(Click);
-			env.ExecuteCommand(CommandType.DropBoundary);
+			env.ExecuteCommand(CommandType.DropBound);
 			Assert.Equal("200 300", Bounds);
 			Assert.Equal("FG1 FG3 FG4", Filegroups);
 			Assert.Equal(new long[] { 5, 1, 2 }, Rows("dbo.Orders"));
@@ -135,7 +135,7 @@ namespace SpmGuiExe.Tests
 					if (move.Item1 == "dbo.Orders") OnMessageBox("OK"); // psOrders holds Notes too
 					Click(f);
 				});
-				env.ExecuteCommand(CommandType.ChangeFileGroup);
+				env.ExecuteCommand(CommandType.ChangeFg);
 				Assert.Equal(move.Item3, form.listPartitions[move.Item2, 2].Text);
 			}
 			Assert.Equal("FG3 PRIMARY FG3 FG4", Filegroups);

@@ -12,12 +12,11 @@ namespace SpmEngine.Tests
         [Fact]
         public void GuiSpellingsMeetTheEngineMembers()
         {
-            Assert.Equal("Change Filegroup...", new Command(CommandType.ChangeFileGroup).Text);
-            Assert.Equal(CommandType.ChangeFilegroup, CommandType.ChangeFileGroup);
-            Assert.Equal("Switch Data in...", new Command(CommandType.PartitionSwitchIn).Text);
-            Assert.Equal("Switch Data off...", new Command(CommandType.PartitionSwitchOff).Text);
-            Assert.Equal("Create Staging Table...", new Command(CommandType.CreateStagingTable).Text);
-            Assert.Equal("Remove Boundary...", new Command(CommandType.DropBoundary).Text);
+            Assert.Equal("Change Filegroup...", new Command(CommandType.ChangeFg).Text);
+            Assert.Equal("Switch Data in...", new Command(CommandType.SwitchIn).Text);
+            Assert.Equal("Switch Data off...", new Command(CommandType.SwitchOff).Text);
+            Assert.Equal("Create Staging Table...", new Command(CommandType.CreateTemplate).Text);
+            Assert.Equal("Remove Boundary...", new Command(CommandType.DropBound).Text);
 
             // The progress list shows image (state - Ready): 0 arrow, 1 check, 2 cross; its rows
             // are the stages in order, and Done lies past them.

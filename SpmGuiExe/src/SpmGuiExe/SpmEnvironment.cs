@@ -770,19 +770,19 @@ namespace SpmGuiExe {
 					// An empty partition (RowsCount of zero or less) can only receive data, so
 					// SWITCH IN is offered. A partition with rows can only be switched out.
 					if (pInfo.RowsCount <= 0)
-						result.Add(new Command(CommandType.PartitionSwitchIn));
+						result.Add(new Command(CommandType.SwitchIn));
 					else 
 					{
-						result.Add(new Command(CommandType.PartitionSwitchOff));
+						result.Add(new Command(CommandType.SwitchOff));
 					}
 				}
 				result.Add(new Command(CommandType.SplitRange));
 				if (isPartitionedTable || topObj is PartitionScheme)
-					result.Add(new Command(CommandType.ChangeFileGroup, true));
+					result.Add(new Command(CommandType.ChangeFg, true));
 				if (isPartitionedTable)
-					result.Add(new Command(CommandType.CreateStagingTable));
+					result.Add(new Command(CommandType.CreateTemplate));
 			} else if (type == DiagSelType.Bound)
-				result.Add(new Command(CommandType.DropBoundary));
+				result.Add(new Command(CommandType.DropBound));
 			
 			return result;
 		}
@@ -794,24 +794,24 @@ namespace SpmGuiExe {
 		public void ExecuteCommand(CommandType type)
 		{
 			switch (type) {
-				case CommandType.ChangeFileGroup:
+				case CommandType.ChangeFg:
 					ChangeFileGroup();
 					break;
-				case CommandType.DropBoundary:
+				case CommandType.DropBound:
 					DropBoundary();
 					break;
 				case CommandType.SplitRange:
 					SplitRange();
 					break;
-				case CommandType.PartitionSwitchOff:
+				case CommandType.SwitchOff:
 					// The diagram's selected index is passed as the partition ID. The same index
 					// is used for switch-in and for the staging table.
 					PartitionSwitchOff(P.Diagrammatizer.SelectedObjectIndex);
 					break;
-				case CommandType.PartitionSwitchIn:
+				case CommandType.SwitchIn:
 					PartitionSwitchIn(P.Diagrammatizer.SelectedObjectIndex);
 					break;
-				case CommandType.CreateStagingTable:
+				case CommandType.CreateTemplate:
 					CreateStagingTable(P.Diagrammatizer.SelectedObjectIndex);
 					break;
 				default:

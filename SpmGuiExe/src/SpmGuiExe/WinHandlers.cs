@@ -302,9 +302,9 @@ namespace SpmGuiExe
         MenuItem mit;
         switch (comm.Type)
         {
-          case CommandType.ChangeFilegroup: mit = this.menuPartitionChangeFg; break;
-          case CommandType.CreateStagingTable: mit = this.menuPartitionCreateTemplate; break;
-          case CommandType.DropBoundary: mit = this.menuPartitionDropBound; break;
+          case CommandType.ChangeFg: mit = this.menuPartitionChangeFg; break;
+          case CommandType.CreateTemplate: mit = this.menuPartitionCreateTemplate; break;
+          case CommandType.DropBound: mit = this.menuPartitionDropBound; break;
           case CommandType.SplitRange: mit = this.menuPartitionSplit; break;
           case CommandType.SwitchOff: mit = this.menuPartitionSwitchOff; break;
           case CommandType.SwitchIn: mit = this.menuPartitionSwitchIn; break;
