@@ -25,14 +25,7 @@ namespace SpmEngine {
         Wait,
         InProgress,
         Success,
-        Fail,
-        // The GUI's spellings. Its progress list shows image (state - Ready): arrow for the step
-        // in progress, check for a finished step, cross for a failed one; a step not started
-        // (Wait) shows none.
-        Ready = InProgress,
-        Started = InProgress,
-        Completed = Success,
-        Failed = Fail
+        Fail
     }
 
     /// <summary>

@@ -32,13 +32,6 @@ namespace SpmEngine.Operators {
         /// Set apart from the ordered stages so that new stages can be added before it without
         /// changing its value.
         /// </summary>
-        Unknown = 101,
-        // The GUI's spellings: its progress rows are indexed by these values.
-        PartitioningStart = Preparing,
-        DataTransfer = Copying,
-        CreateIndexes = IndexCreating,
-        PartitioningFinish = Finishing,
-        PartitionComplete = Complete,
-        Done = Unknown
+        Unknown = 101
     }
 }

@@ -18,16 +18,14 @@ namespace SpmEngine.Tests
             Assert.Equal("Create Staging Table...", new Command(CommandType.CreateTemplate).Text);
             Assert.Equal("Remove Boundary...", new Command(CommandType.DropBound).Text);
 
-            // The progress list shows image (state - Ready): 0 arrow, 1 check, 2 cross; its rows
-            // are the stages in order, and Done lies past them.
-            Assert.Equal(0, OperationState.Started - OperationState.Ready);
-            Assert.Equal(1, OperationState.Completed - OperationState.Ready);
-            Assert.Equal(2, OperationState.Failed - OperationState.Ready);
-            Assert.True(OperationState.Wait < OperationState.Ready);
-            Assert.Equal(new[] { 0, 1, 2, 3 }, new[] { (int)PartitionerEvent.PartitioningStart, (int)PartitionerEvent.DataTransfer,
-                (int)PartitionerEvent.CreateIndexes, (int)PartitionerEvent.PartitioningFinish });
-            Assert.Equal(PartitionerEvent.Complete, PartitionerEvent.PartitionComplete);
-            Assert.True((int)PartitionerEvent.Done > 3);
+            // The progress list shows image (state - InProgress): 0 arrow, 1 check, 2 cross; its rows
+            // are the stages in order, and Unknown lies past them.
+            Assert.Equal(1, OperationState.Success - OperationState.InProgress);
+            Assert.Equal(2, OperationState.Fail - OperationState.InProgress);
+            Assert.True(OperationState.Wait < OperationState.InProgress);
+            Assert.Equal(new[] { 0, 1, 2, 3 }, new[] { (int)PartitionerEvent.Preparing, (int)PartitionerEvent.Copying,
+                (int)PartitionerEvent.IndexCreating, (int)PartitionerEvent.Finishing });
+            Assert.True((int)PartitionerEvent.Unknown > 3);
         }
     }
 }

@@ -96,9 +96,9 @@ namespace SpmGuiExe
                 return;
 
             states[num] = state;
-            // Ready maps to image 0 and the next two states to 1 and 2. For example, Ready + 2
+            // InProgress maps to image 0 and the next two states to 1 and 2. For example, InProgress + 2
             // gives index 2. Any state outside that range clears the icon.
-            var index = (int)state - (int)OperationState.Ready;
+            var index = (int)state - (int)OperationState.InProgress;
 
             if (index >= stateImages.Images.Count)
                 index = -1;
@@ -110,17 +110,17 @@ namespace SpmGuiExe
         }
 
         /// <summary>
-        /// Returns the first row still in the Ready state, or Done when none is.
+        /// Returns the first row still in the InProgress state, or Unknown when none is.
         /// </summary>
         public PartitionerEvent GetPendingOperation()
         {
             for (int i = 0; i < labels.Length; ++i)
             {
-                if (states[i] == OperationState.Ready)
+                if (states[i] == OperationState.InProgress)
                     return (PartitionerEvent)i;
             }
 
-            return PartitionerEvent.Done;
+            return PartitionerEvent.Unknown;
         }
     }
 }

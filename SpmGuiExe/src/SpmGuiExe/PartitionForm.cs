@@ -956,7 +956,7 @@ namespace SpmGuiExe
     {
       PartitionerEvent evt = e.Event ;
       // Completion goes to OnComplete instead of the per-step display.
-      if (PartitionerEvent.PartitionComplete == evt)
+      if (PartitionerEvent.Complete == evt)
       {
         Invoke(new VoidDel(OnComplete));
         return;
@@ -1013,27 +1013,27 @@ namespace SpmGuiExe
       // end. Events not listed return without touching the list.
       switch (e.Event)
       {
-        case PartitionerEvent.DataTransfer:
+        case PartitionerEvent.Copying:
           progressOperations.UpdateOperationStatus(
-            PartitionerEvent.PartitioningStart, OperationState.Completed) ;
+            PartitionerEvent.Preparing, OperationState.Success) ;
           break ;
-        case PartitionerEvent.CreateIndexes:
+        case PartitionerEvent.IndexCreating:
           progressCopy.Visible = false;
           progressOperations.UpdateOperationStatus(
-            PartitionerEvent.DataTransfer, OperationState.Completed) ;
+            PartitionerEvent.Copying, OperationState.Success) ;
           break;
-        case PartitionerEvent.PartitioningFinish:
+        case PartitionerEvent.Finishing:
           progressCopy.Visible = false;
-          progressOperations.UpdateOperationStatus(PartitionerEvent.DataTransfer, OperationState.Completed) ;
+          progressOperations.UpdateOperationStatus(PartitionerEvent.Copying, OperationState.Success) ;
           progressOperations.UpdateOperationStatus(
-            PartitionerEvent.CreateIndexes, OperationState.Completed) ;
+            PartitionerEvent.IndexCreating, OperationState.Success) ;
           break;
-        case PartitionerEvent.PartitioningStart:
+        case PartitionerEvent.Preparing:
           break;
         default:
           return;
       }
-      progressOperations.UpdateOperationStatus( e.Event, OperationState.Started) ;
+      progressOperations.UpdateOperationStatus( e.Event, OperationState.InProgress) ;
     }
 
     /// <summary>
@@ -1066,7 +1066,7 @@ namespace SpmGuiExe
       if (timer!=null) timer.Stop();
       PartitionerEvent prevEvt = 
         progressOperations.GetPendingOperation() ;
-      progressOperations.UpdateOperationStatus(prevEvt, OperationState.Failed);
+      progressOperations.UpdateOperationStatus(prevEvt, OperationState.Fail);
       progressCopy.Visible = false;
       UpdateTimeLabel(true);
       // An error that has only a description is shown in the details label. Any other error opens
@@ -1130,13 +1130,13 @@ namespace SpmGuiExe
         }
         PartitionerEvent step = 
           this.progressOperations.GetPendingOperation() ;
-        this.progressOperations.UpdateOperationStatus(step, OperationState.Failed) ;
+        this.progressOperations.UpdateOperationStatus(step, OperationState.Fail) ;
       }
       else
       {
         this.Title = "The partitioning is successfully complete.";
         this.progressOperations.UpdateOperationStatus(
-          PartitionerEvent.PartitioningFinish, OperationState.Completed) ;
+          PartitionerEvent.Finishing, OperationState.Success) ;
       }
     }
 
