@@ -6,12 +6,7 @@ namespace SpmEngine.Operators {
     /// <summary>
     /// State of an operator.
     /// </summary>
-    public enum OperatorState { Idle, CanNotAborted, CanAborted,
-        /// <summary>
-        /// The GUI's names: Active is a running operation it may cancel; Created is one that runs
-        /// but cannot be stopped now, so the form waits.
-        /// </summary>
-        Active = CanAborted, Created = CanNotAborted }
+    public enum OperatorState { Idle, CanNotAborted, CanAborted }
 
     /// <summary>
     /// Provides the event, the delegate and the sequence of the PartitionerEventHandler events.

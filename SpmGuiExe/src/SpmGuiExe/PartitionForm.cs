@@ -1217,7 +1217,7 @@ namespace SpmGuiExe
         // open until the run reports completion.
         switch (partitioner.State)
         {
-          case OperatorState.Active:
+          case OperatorState.CanAborted:
           DialogResult res = MessageBox.Show(
             "The partitioning is not completed yet. Are you sure you want to stop the process?", ApplicationInfo.ProductName,
             MessageBoxButtons.YesNo,  MessageBoxIcon.Question );
@@ -1230,7 +1230,7 @@ namespace SpmGuiExe
           partitioner.Cancel();
           e.Cancel = true; // wait until finished.
           break;
-          case OperatorState.Created:
+          case OperatorState.CanNotAborted:
             // The form stays open while the partitioner exists but has not started yet.
             e.Cancel = true; // thread is inited, but operation is not started
             break;
