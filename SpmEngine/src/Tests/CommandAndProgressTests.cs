@@ -4,13 +4,12 @@ using Xunit;
 namespace SpmEngine.Tests
 {
     /// <summary>
-    /// The GUI creates and matches engine values under other names; each must land on the
-    /// member the engine acts on.
+    /// The label of each command, and the order of the values the GUI's progress list counts on.
     /// </summary>
-    public class SpellingTests
+    public class CommandAndProgressTests
     {
         [Fact]
-        public void GuiSpellingsMeetTheEngineMembers()
+        public void CommandsHaveTheirLabelsAndStagesTheirOrder()
         {
             Assert.Equal("Change Filegroup...", new Command(CommandType.ChangeFg).Text);
             Assert.Equal("Switch Data in...", new Command(CommandType.SwitchIn).Text);
