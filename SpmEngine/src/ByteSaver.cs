@@ -27,16 +27,16 @@ namespace SpmEngine
         /// </summary>
         public int CompareTo(object obj)
         {
-            byte[] left;
+            byte[] other;
             if (obj is ByteSaver)
             {
-                left = ((ByteSaver)obj)._Bytes;
+                other = ((ByteSaver)obj)._Bytes;
             }
             else
             {
                 if (obj is byte[])
                 {
-                    left = (byte[])obj;
+                    other = (byte[])obj;
                 }
                 else
                 {
@@ -44,9 +44,9 @@ namespace SpmEngine
                 }
             }
 
-            SqlBinary right = new SqlBinary(this._Bytes);
-            SqlBinary сopy = new SqlBinary(left);
-            return right.CompareTo(сopy);
+            SqlBinary left = new SqlBinary(this._Bytes);
+            SqlBinary right = new SqlBinary(other);
+            return left.CompareTo(right);
         }
 
         /// <summary>
