@@ -116,7 +116,7 @@ namespace SpmEngine.Operators
             PrepareToOperation();
             //если перемещаем крайнюю секцию, то срезать гранулы не надо.
             bool bSpecial = PartitionID == ((Function.BoundarySide == BoundarySide.Left) ? Function.Bounds.Count : 0);
-            if (bSpecial) ChangeFileGroupBody2();
+            if (bSpecial) ChangeFileGroupByRebuild();
             else ChangeFileGroupBody();
         }
         #region Алгоритмы перемещения одной партиции
@@ -125,7 +125,7 @@ namespace SpmEngine.Operators
         /// original scheme is recreated with the new filegroup, then everything is switched back.
         /// Returns false on the first failing script and leaves earlier steps applied.
         /// </summary>
-        private bool ChangeFileGroupBody2()
+        private bool ChangeFileGroupByRebuild()
         {
             string S;
             // The temporary scheme needs a free name because the original scheme still exists
@@ -270,19 +270,19 @@ namespace SpmEngine.Operators
                     if (!DropPartition(table)) return false;
                 }
             }
-            object oBoudn;
+            object oBound;
             // The boundary to merge and re-split is the one that belongs to this partition. For
             // LEFT it is its upper bound Bounds[PartitionID]; for RIGHT it is its lower bound
             // Bounds[PartitionID-1]. Example: RIGHT with PartitionID 2 uses Bounds[1].
-            if (Function.BoundarySide == BoundarySide.Left) oBoudn = Function.Bounds[PartitionID];
-            else oBoudn = Function.Bounds[PartitionID - 1];
-            S = Function.MergeScript(oBoudn);
+            if (Function.BoundarySide == BoundarySide.Left) oBound = Function.Bounds[PartitionID];
+            else oBound = Function.Bounds[PartitionID - 1];
+            S = Function.MergeScript(oBound);
             if (!ExecuteScriptNonQuery(S)) return false;
             // NEXT USED must be set between merge and split, so the split places the re-created
             // partition on NewFileGroup.
             S = Scheme.NextUsedFgScript(NewFileGroup.Name);
             if (!ExecuteScriptNonQuery(S)) return false;
-            S = Function.SplitScript(oBoudn);
+            S = Function.SplitScript(oBound);
             if (!ExecuteScriptNonQuery(S)) return false;
             //переключить секции и удалить временные таблицы
             for (int i = 0; i < Tables.Count; i++)
