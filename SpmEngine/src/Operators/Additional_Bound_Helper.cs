@@ -44,20 +44,20 @@ namespace SpmEngine.Operators
 		public override bool CreateScheme()
 		{		
 								
-			string fName;
+			string sName;
 
 			// A temporary function needs a temporary scheme too, since the scheme with the real
 			// name has to be on the real function.
 			if (P.bSchemeExist || P.bFunctionExist)
 			{
-				fName = P.Db.GetFreeName(P.Scheme.Name, typeof(PartitionScheme));
+				sName = P.Db.GetFreeName(P.Scheme.Name, typeof(PartitionScheme));
 			}
 			else
 			{
-				fName = P.Scheme.Name;					
+				sName = P.Scheme.Name;					
 			}
 
-			WorkScheme = new PartitionScheme(fName, WorkFunction);
+			WorkScheme = new PartitionScheme(sName, WorkFunction);
 			// With LEFT the new bound's lower partition goes to the table's own filegroup; with
 			// RIGHT the upper one does.
 			if (P.Function.BoundarySide == BoundarySide.Left)

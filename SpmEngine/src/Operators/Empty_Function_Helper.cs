@@ -35,18 +35,18 @@ namespace SpmEngine.Operators
 
         public override bool CreateScheme()
         {
-            string schemaName;
+            string schemeName;
             // A work function under a temporary name needs a work scheme under one too, since the
             // scheme with the real name has to be on the real function.
             if (P.bSchemeExist || P.bFunctionExist)
             {
-                schemaName = P.Db.GetFreeName(P.Scheme.Name, typeof(PartitionScheme));
+                schemeName = P.Db.GetFreeName(P.Scheme.Name, typeof(PartitionScheme));
             }
             else
             {
-                schemaName = P.Scheme.Name;
+                schemeName = P.Scheme.Name;
             }
-            WorkScheme = new PartitionScheme(schemaName, WorkFunction);
+            WorkScheme = new PartitionScheme(schemeName, WorkFunction);
             // A function with no bounds has one partition, so the scheme has a single filegroup:
             // the table's current space.
             WorkScheme.Filegroups.Add(P.Table.Space.Name);

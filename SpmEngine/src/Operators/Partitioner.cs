@@ -415,7 +415,7 @@ namespace SpmEngine.Operators
             {
                 if (key.RefTable == Table && !key.Disabled)
                 {
-                    string name = key.ColumnsToString(true, false);
+                    string columns = key.ColumnsToString(true, false);
 
                     bool bFound = false;
 
@@ -423,8 +423,8 @@ namespace SpmEngine.Operators
                     {
                         DbIndex index = Indexes[i];
 
-                        string metricName = index.ColumnsToString(false, false);
-                        if (metricName == name)
+                        string indexCols = index.ColumnsToString(false, false);
+                        if (indexCols == columns)
                         {
                             bFound = true;
                             break;
