@@ -234,7 +234,7 @@ namespace SpmEngine
 						((bool)this.DbReader[ "boundary_value_on_right"]?
 						BoundarySide.Right:
 						BoundarySide.Left),
-						(SqlDataType)(int)(byte)this.DbReader[ "system_type_id"],
+						(SqlDataType)(byte)this.DbReader[ "system_type_id"],
 						(short)this.DbReader[ "max_length"]);
 					pf.Parameter.Precision = this.getByte(this.DbReader["precision"]);
 					pf.Parameter.Scale = this.getByte(this.DbReader["scale"]);

@@ -68,7 +68,7 @@ namespace SpmEngine
         /// </summary>
         public void ReleaseStringBuilder(StringBuilder builder) {
             for (int i = 0; i < BUILDER_COUNT; i++) {
-                if ((object)builders[i] == (object)builder) {
+                if (builders[i] == builder) {
                     builders_is_busy[i] = false;
                     return;
                 }

@@ -389,8 +389,7 @@ namespace SpmEngine.Operators
 		{
 			foreach (string triggerText in arrTriggers)
 			{
-				string script = triggerText;
-				if (!ExecuteScriptNonQuery(script)) 
+				if (!ExecuteScriptNonQuery(triggerText)) 
 					return false;
 			}
 

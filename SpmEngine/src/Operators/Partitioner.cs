@@ -395,8 +395,7 @@ namespace SpmEngine.Operators
         {
             foreach (string def in arrTriggers)
             {
-                string script = def;
-                if (!ExecuteScriptNonQuery(script))
+                if (!ExecuteScriptNonQuery(def))
                 {
                     return false;
                 }
@@ -510,8 +509,7 @@ namespace SpmEngine.Operators
         {
             // Switches the whole source table (partition 0) into the given partition of the
             // temporary table.
-            bool bRes = SwitchAtomic(Table.ObjKey, 0, tempTable, targetPN);
-            return bRes;
+            return SwitchAtomic(Table.ObjKey, 0, tempTable, targetPN);
         }
 
         private bool MeetTableLimit()
