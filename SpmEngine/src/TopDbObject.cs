@@ -13,40 +13,19 @@ namespace SpmEngine {
         SplitRange,
         ChangeFg,
         DropBound,
-        CreateTemplate,
-        // Other spellings of the members above, used by the GUI; each equals the member Text
-        // switches on.
-        PartitionSwitchIn = SwitchIn,
-        PartitionSwitchOff = SwitchOff,
-        ChangeFileGroup = ChangeFg,
-        ChangeFilegroup = ChangeFg,
-        DropBoundary = DropBound,
-        CreateStagingTable = CreateTemplate
+        CreateTemplate
     }
     public enum FormatType {
         Script,
         Display,
-        Input,
-        // Other spellings: text shown to the user is Display, SQL literal text is Script.
-        Inner = Display,
-        SoftwareType = Display,
-        USER = Display,
-        FullDateTime = Display,
-        SqlView = Script
+        Input
     }
 
     public enum OperationState {
         Wait,
         InProgress,
         Success,
-        Fail,
-        // The GUI's spellings. Its progress list shows image (state - Ready): arrow for the step
-        // in progress, check for a finished step, cross for a failed one; a step not started
-        // (Wait) shows none.
-        Ready = InProgress,
-        Started = InProgress,
-        Completed = Success,
-        Failed = Fail
+        Fail
     }
 
     /// <summary>

@@ -395,8 +395,7 @@ namespace SpmEngine.Operators
         {
             foreach (string def in arrTriggers)
             {
-                string script = def;
-                if (!ExecuteScriptNonQuery(script))
+                if (!ExecuteScriptNonQuery(def))
                 {
                     return false;
                 }
@@ -415,7 +414,7 @@ namespace SpmEngine.Operators
             {
                 if (key.RefTable == Table && !key.Disabled)
                 {
-                    string name = key.ColumnsToString(true, false);
+                    string columns = key.ColumnsToString(true, false);
 
                     bool bFound = false;
 
@@ -423,8 +422,8 @@ namespace SpmEngine.Operators
                     {
                         DbIndex index = Indexes[i];
 
-                        string metricName = index.ColumnsToString(false, false);
-                        if (metricName == name)
+                        string indexCols = index.ColumnsToString(false, false);
+                        if (indexCols == columns)
                         {
                             bFound = true;
                             break;
@@ -510,8 +509,7 @@ namespace SpmEngine.Operators
         {
             // Switches the whole source table (partition 0) into the given partition of the
             // temporary table.
-            bool bRes = SwitchAtomic(Table.ObjKey, 0, tempTable, targetPN);
-            return bRes;
+            return SwitchAtomic(Table.ObjKey, 0, tempTable, targetPN);
         }
 
         private bool MeetTableLimit()
