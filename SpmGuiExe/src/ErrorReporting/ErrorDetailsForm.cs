@@ -54,7 +54,7 @@ namespace ErrorReporting {
         /// </summary>
         internal ErrorDetailsForm(ErrorMessage message) : this(false, message.Exception) {
             ErrorInfoText = message.ErrorToString();
-            EnvInfoText = ErrorMessage.EnviromentInfo;
+            EnvInfoText = ErrorMessage.EnvironmentInfo;
 
             tree.BeginUpdate();
             // The tree font is bold, and NodeFont is reset to the form's regular font, so only
@@ -77,7 +77,7 @@ namespace ErrorReporting {
         }
 
         internal ErrorDetailsForm(SqlErrorInfo errorInfo) : this(true, errorInfo == null ? null : errorInfo.Exception) {
-            EnvInfoText = ErrorMessage.EnviromentInfo;
+            EnvInfoText = ErrorMessage.EnvironmentInfo;
             if (errorInfo != null) {
                 CurrentScript = errorInfo.Script;
                 ErrorInfoText = errorInfo.ExceptionDetails;

@@ -71,7 +71,7 @@ namespace ErrorReporting
 			}
 		}
   
-		public static string EnviromentInfo
+		public static string EnvironmentInfo
 		{
 			get
 			{
@@ -101,7 +101,7 @@ namespace ErrorReporting
 			msg += string.Format( "Error message:\r\n{0}\r\n", ErrorText );
 			msg += string.Format( "Error stack trace:\r\n{0}\r\n", ErrorTrace );
 
-			msg += EnviromentInfo;
+			msg += EnvironmentInfo;
 
 			if ( Script != null && Script.Length > 0 )
 				msg += string.Format( "Executed script:\r\n{0}\r\n", Script );

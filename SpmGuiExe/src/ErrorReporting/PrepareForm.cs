@@ -31,7 +31,7 @@ namespace ErrorReporting {
             base.Dispose(disposing);
         }
 
-        private Button bottonNo;
+        private Button buttonNo;
         private Button buttonOK;
         private Button buttonDetails;
         private Label labelTitle;
@@ -47,7 +47,7 @@ namespace ErrorReporting {
         #region Windows Form Designer generated code
 
         private void InitializeComponent() {
-            bottonNo = new Button();
+            buttonNo = new Button();
             labelTitle = new Label();
             buttonOK = new Button();
             textLog = new TextBox();
@@ -61,15 +61,15 @@ namespace ErrorReporting {
             panelTop.SuspendLayout();
             SuspendLayout();
             // 
-            // bottonNo
+            // buttonNo
             // 
-            bottonNo.DialogResult = DialogResult.Cancel;
-            bottonNo.FlatStyle = FlatStyle.System;
-            bottonNo.Location = new System.Drawing.Point(325, 170);
-            bottonNo.Name = "bottonNo";
-            bottonNo.Size = new System.Drawing.Size(90, 24);
-            bottonNo.TabIndex = 1;
-            bottonNo.Text = "Don't Send";
+            buttonNo.DialogResult = DialogResult.Cancel;
+            buttonNo.FlatStyle = FlatStyle.System;
+            buttonNo.Location = new System.Drawing.Point(325, 170);
+            buttonNo.Name = "buttonNo";
+            buttonNo.Size = new System.Drawing.Size(90, 24);
+            buttonNo.TabIndex = 1;
+            buttonNo.Text = "Don't Send";
             // 
             // labelTitle
             // 
@@ -172,13 +172,13 @@ namespace ErrorReporting {
             AcceptButton = buttonOK;
             AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
             AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
-            CancelButton = bottonNo;
+            CancelButton = buttonNo;
             ClientSize = new System.Drawing.Size(434, 208);
             Controls.Add(buttonMessage);
             Controls.Add(bevelTop);
             Controls.Add(panelTop);
             Controls.Add(label1Message);
-            Controls.Add(bottonNo);
+            Controls.Add(buttonNo);
             Controls.Add(buttonDetails);
             Controls.Add(labelBody);
             Controls.Add(textLog);

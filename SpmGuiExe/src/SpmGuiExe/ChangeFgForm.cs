@@ -41,7 +41,7 @@ namespace SpmGuiExe
 
 			AcceptButton = buttonOK;
 			CancelButton = buttonCancel;
-			LinkHanders();			
+			LinkHandlers();			
 
 			labelDescription.Text = String.Format("Put the data of the partition range {0} into the filegroup:", Scheme.GetRange(PartitionID));
 			foreach (FileGroup fg in Db.Filegroups)
@@ -156,7 +156,7 @@ namespace SpmGuiExe
 			this.ResumeLayout(false);
 		}
 		
-		private void LinkHanders()
+		private void LinkHandlers()
 		{
 			buttonOK.Click += new EventHandler(buttonOK_Click);
 			buttonCancel.Click += new EventHandler(buttonCancel_Click);			

@@ -118,7 +118,7 @@ namespace SpmGuiExe
                 CreateGridIndexes();
 
                 // Diagrammatizer is readonly, so it can only be assigned in the constructor. It
-                // must be set before LinkHanders subscribes to its MouseUp and Changed events.
+                // must be set before LinkHandlers subscribes to its MouseUp and Changed events.
                 Diagrammatizer = diagramPanel.diagrammatizer;
 
                 // Saved options are applied before w and h, so a command-line size wins over the
@@ -134,14 +134,14 @@ namespace SpmGuiExe
 
                 Application.AddMessageFilter(new MessageFilter(Env, this));
 
-                // handlers must exist before LinkHanders, because every subscription there reads a
+                // handlers must exist before LinkHandlers, because every subscription there reads a
                 // member of it.
                 handlers = new WinHandlers(this, Env);
                 boxSelectedObj.Initialize(Env);
 
                 boxObjects.SetContextMenu(popupTree);
 
-                LinkHanders();
+                LinkHandlers();
 
                 // The disconnected state is set last, after every handler is attached.
                 Env.UiStater.State = UiState.DisConnected;
@@ -969,7 +969,7 @@ namespace SpmGuiExe
             this.PerformLayout();
         }
 
-        private void LinkHanders()
+        private void LinkHandlers()
         {
             Load += this.MainForm_Load;
             Closed += this.MainForm_Closed;

@@ -178,7 +178,7 @@ namespace SpmGuiExe {
         /// <summary>
         /// Добавить функцию секционирования
         /// </summary>
-        public void AddPartionFunction() {
+        public void AddPartitionFunction() {
             using (AddPartitionFunctionForm apff = new AddPartitionFunctionForm(Db)) {
 
                 if (apff.ShowDialog() != DialogResult.OK)
@@ -205,7 +205,7 @@ namespace SpmGuiExe {
         /// <summary>
         /// Добавить схему секционирования
         /// </summary>
-        public void AddPartionScheme() {
+        public void AddPartitionScheme() {
             using (AddPartitionSchemeForm apsf = new AddPartitionSchemeForm(Db)) {
 
                 if (apsf.ShowDialog() != DialogResult.OK)

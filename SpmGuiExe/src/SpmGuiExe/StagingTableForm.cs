@@ -51,7 +51,7 @@ namespace SpmGuiExe
 			// only when creation succeeds.
 			AcceptButton = buttonOK;
 			CancelButton = buttonCancel;
-			LinkHanders();
+			LinkHandlers();
 
 			labelDescription.Text = 
 				string.Format("The new table will have the same structure as the {0} table. "
@@ -185,7 +185,7 @@ namespace SpmGuiExe
 
 		}
 
-		private void LinkHanders()
+		private void LinkHandlers()
 		{
 			buttonOK.Click += new EventHandler(buttonOK_Click);
 			HelpRequested += new HelpEventHandler(Form_HelpRequested);

@@ -107,7 +107,7 @@ namespace SpmGuiExe {
             this.panels = new Panel[] { panelPartitions, panelHowDetach, panelPartitionedTables };
 
 			labelSelectPartition.Text = string.Format("Partitions in the {0} table", table.FullName);
-            LoadPartitons();
+            LoadPartitions();
             LoadPartitionedTables();
 
             if (SourcePartitionID >= 0 && SourcePartitionID < Table.Partitions.Count && Table.Partitions[SourcePartitionID].RowsCount > 0) {
@@ -907,7 +907,7 @@ namespace SpmGuiExe {
         /// <summary>
         /// Loads partitions info from the table.
         /// </summary>
-        private void LoadPartitons() {
+        private void LoadPartitions() {
             listPartitions.Items.Clear();
 
             Table.GetPartitionsInfo(Db);

@@ -52,12 +52,12 @@ namespace SpmGuiExe
 
     internal void menuActionsAddFunction_Click(object sender, System.EventArgs e)
     {
-      Env.AddPartionFunction();
+      Env.AddPartitionFunction();
     }
 
     internal void menuActionsAddScheme_Click(object sender, System.EventArgs e)
     {
-      Env.AddPartionScheme();
+      Env.AddPartitionScheme();
     }
 
     internal void menuActionsPartitionTable_Click(object sender, System.EventArgs e)
