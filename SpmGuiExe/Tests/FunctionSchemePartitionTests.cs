@@ -41,7 +41,7 @@ namespace SpmGuiExe.Tests
 			env.Db = new Database(server.Info());
 			Assert.Null(env.Db.Open());
 			env.Refresh();
-			env.UiStater.State = UiState.Connected;
+			env.StateChanger.State = UiState.Connected;
 		}
 
 		public void Dispose()

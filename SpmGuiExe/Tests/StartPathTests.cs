@@ -21,7 +21,7 @@ namespace SpmGuiExe.Tests
 				foreach (var state in new[] { UiState.Connected, UiState.DisConnected })
 				{
 					form.sbServer.Text = "srv";
-					env.UiStater.State = state;
+					env.StateChanger.State = state;
 					bool on = state == UiState.Connected;
 					Assert.True(form.menuFileConnect.Enabled);
 					Assert.Equal(on, form.menuFileDisconnect.Enabled);

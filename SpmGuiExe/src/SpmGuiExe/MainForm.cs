@@ -144,7 +144,7 @@ namespace SpmGuiExe
                 LinkHandlers();
 
                 // The disconnected state is set last, after every handler is attached.
-                Env.UiStater.State = UiState.DisConnected;
+                Env.StateChanger.State = UiState.DisConnected;
             }
             catch (Exception ex)
             {

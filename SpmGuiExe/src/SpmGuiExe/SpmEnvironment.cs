@@ -15,7 +15,7 @@ namespace SpmGuiExe {
         /// <summary>
         /// Менеджер состояний окна, хранит текущее состояние, и производит различные действия, связанные с этим
         /// </summary>
-        public UiStateChanger UiStater;
+        public UiStateChanger StateChanger;
 
         // Инструмент для загрузки и сохранения опций приложения
         private readonly OptionsLoader optionsLoader; 
@@ -52,7 +52,7 @@ namespace SpmGuiExe {
 
             optionsLoader = new OptionsLoader();
 
-            UiStater = new UiStateChanger(mainForm, this);
+            StateChanger = new UiStateChanger(mainForm, this);
         }
 
 
@@ -81,7 +81,7 @@ namespace SpmGuiExe {
             // Не получилось подключиться
             if (sei != null) {
                 SqlErrorForm.Show(P, sei, string.Empty);
-                UiStater.State = UiState.DisConnected;
+                StateChanger.State = UiState.DisConnected;
                 return;
             }
             ConnectForm.SaveServer(ci);
@@ -91,7 +91,7 @@ namespace SpmGuiExe {
                 SqlErrorForm.Show(P, Db.SqlError, "There was an error while retrieving data from the database");
                 // Если по какой-то причине не получилось считать данные из базы (например, закрыли), 
                 // то необходимо отключиться 
-                UiStater.State = UiState.DisConnected; 
+                StateChanger.State = UiState.DisConnected; 
                 return;
             }
 
@@ -118,7 +118,7 @@ namespace SpmGuiExe {
             P.Diagrammatizer.SetObject(null, Db);
 
             // Перешли в состояние "Подключенно"
-            UiStater.State = UiState.Connected;
+            StateChanger.State = UiState.Connected;
 
             P.ShowTabPanel(null);
         }
@@ -129,7 +129,7 @@ namespace SpmGuiExe {
         public void Disconnect() {
             Db.Close();
             // Перешли в состояние "Отключенно"
-            UiStater.State = UiState.DisConnected;
+            StateChanger.State = UiState.DisConnected;
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace SpmGuiExe {
             // Обновляем информацию
            if (!Db.RetrieveInfo()) {
                SqlErrorForm.Show(P, Db.SqlError, "There was an error while updating the project");
-               UiStater.State = UiState.DisConnected; 
+               StateChanger.State = UiState.DisConnected; 
                return;
             }
 
