@@ -8,7 +8,7 @@ using System.Data.OleDb;
 internal class CheckMsgBox : System.Windows.Forms.Form {
 	private const int button_area_height = 38;
 	private Button [] bs;
-	private bool through_button;
+	private bool closedByButton;
 	private int StringHeight;
 	public string HelpTopic = string.Empty;
 	private System.Windows.Forms.CheckBox checkAgain;
@@ -218,7 +218,7 @@ internal class CheckMsgBox : System.Windows.Forms.Form {
 	/// </summary>
 	private void CheckMsgBox_Closing (object sender, CancelEventArgs e)
 	{
-		if (through_button)
+		if (closedByButton)
 			return;
 		bool b = false;
 		foreach (Button bu in bs)
@@ -237,7 +237,7 @@ internal class CheckMsgBox : System.Windows.Forms.Form {
 
 	private void button_Click(object sender, EventArgs e)
 	{
-		through_button = true;
+		closedByButton = true;
 	}
 
 	private void CheckMsgBox_Paint(object sender, PaintEventArgs e)

@@ -17,7 +17,7 @@ namespace SpmGuiExe {
 
 		private VScrollBar vertScroller;
 		private HScrollBar horScroller;
-		private Control Insider;
+		private Control Child;
 
 		/// <summary>
 		/// Required designer variable.
@@ -119,11 +119,11 @@ namespace SpmGuiExe {
 			// The scroll bars are excluded; any other control becomes the single scrolled child.
 			if ((e.Control != vertScroller) && (e.Control != horScroller))
 			{
-				if (Insider != null) {
+				if (Child != null) {
 					// Only one hosted control is allowed; adding a second throws.
-					throw new NotSupportedException(Insider.GetType().ToString() + " " + Insider.Name);
+					throw new NotSupportedException(Child.GetType().ToString() + " " + Child.Name);
 				}
-				Insider = e.Control;
+				Child = e.Control;
 			}
 			base.OnControlAdded(e);
 		} // OnControlAdded
@@ -132,14 +132,14 @@ namespace SpmGuiExe {
 		{
 			// The child is moved the other way to the scroll value, so it slides under the fixed
 			// frame.
-			if ( Insider != null )
-				Insider.Left = -horScroller.Value;
+			if ( Child != null )
+				Child.Left = -horScroller.Value;
 		}
 
 		private void vertScroller_ValueChanged(object sender, EventArgs e)
 		{
-			if ( Insider != null )
-				Insider.Top = -vertScroller.Value;
+			if ( Child != null )
+				Child.Top = -vertScroller.Value;
 		}
 
 	} // ScrollableContainer
