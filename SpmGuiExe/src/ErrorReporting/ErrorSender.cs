@@ -11,7 +11,7 @@ namespace ErrorReporting {
 		/// Escapes text for an HTTP header value. "#" becomes "#A" before newlines become "#n" and
 		/// "#r", so a literal "#n" in the input stays distinct: "a#n\nb" becomes "a#An#nb".
 		/// </summary>
-		private string Decode(string input) {
+		private string Encode(string input) {
 			// Spaces don't work for some reason, have to manually convert to an alternate method
 			input = input.Trim();
 			input = input.Replace("#", "#A");
@@ -50,48 +50,48 @@ namespace ErrorReporting {
 				// All of the file will be passed through as headers
 				// Need to remove any non-printing chars
 
-				encodedValue = Decode(ErrorMessage.WindowsVersion);
+				encodedValue = Encode(ErrorMessage.WindowsVersion);
 				request.Headers.Add("OSVersion", encodedValue);
 
-				encodedValue = Decode(ErrorMessage.NetVersion);
+				encodedValue = Encode(ErrorMessage.NetVersion);
 				request.Headers.Add("NETVersion", encodedValue);
 
-				encodedValue = Decode(ErrorMessage.AppName);
+				encodedValue = Encode(ErrorMessage.AppName);
 				request.Headers.Add("AppName", encodedValue);
 
-				encodedValue = Decode(message.ErrorText);
+				encodedValue = Encode(message.ErrorText);
 				request.Headers.Add("ErrorMessage", encodedValue);
 
-				encodedValue = Decode(message.ErrorTrace);
+				encodedValue = Encode(message.ErrorTrace);
 				request.Headers.Add("ErrorTrace", encodedValue);
 
-				encodedValue = Decode(ErrorMessage.PackageID.ToString());
+				encodedValue = Encode(ErrorMessage.PackageID.ToString());
 				request.Headers.Add("Package", encodedValue);
 
 				// Optional fields are sent only when non-empty, while the fields above are always
 				// sent.
 				if(message.UserName!=null && message.UserName.Length>0) {
-					encodedValue = Decode(message.UserName);
+					encodedValue = Encode(message.UserName);
 					request.Headers.Add("UserName", encodedValue);
 				}
 
 				if(message.UserEmail!=null && message.UserEmail.Length>0) {
-					encodedValue = Decode(message.UserEmail);
+					encodedValue = Encode(message.UserEmail);
 					request.Headers.Add("UserEmail", encodedValue);
 				}
 
 				if(message.UserComment!=null && message.UserComment.Length>0) {
-					encodedValue = Decode(message.UserComment);
+					encodedValue = Encode(message.UserComment);
 					request.Headers.Add("UserComment", encodedValue);
 				}
 
 				if(message.Script!=null && message.Script.Length>0) {
-					encodedValue = Decode(message.Script);
+					encodedValue = Encode(message.Script);
 					request.Headers.Add("Script", encodedValue);
 				}
 
 				if(message.ObjDefinition!=null && message.ObjDefinition.Length>0) {
-					encodedValue = Decode(message.ObjDefinition);
+					encodedValue = Encode(message.ObjDefinition);
 					request.Headers.Add("ObjDefinition", encodedValue);
 				}
 

@@ -177,20 +177,19 @@ namespace SpmGuiExe
 			if (this.labelsDesc == null)
 				return;
 
-			// Running x position despite the name; each label starts where the previous one ends,
-			// all at y = 30.
-			int ytext = 21;
+			// Running x position; each label starts where the previous one ends, all at y = 30.
+			int x = 21;
 			for (int i = 0; i < this.labelsDesc.Count; i++) {
 				Label l = (Label)this.labelsDesc[i];
 				this.Controls.Add(l);
-				l.Location = new Point(ytext, 30);
-				ytext = l.Right;
+				l.Location = new Point(x, 30);
+				x = l.Right;
 
 				// the value
 				LinkLabel cLabel = (LinkLabel)this.labelsTexts[i];
 				this.Controls.Add(cLabel);
-				cLabel.Location = new Point(ytext, 30);
-				ytext = cLabel.Right;
+				cLabel.Location = new Point(x, 30);
+				x = cLabel.Right;
 			}
 		}
 

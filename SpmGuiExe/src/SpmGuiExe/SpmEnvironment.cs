@@ -8,8 +8,8 @@ namespace SpmGuiExe {
     /// </summary>
     internal class SpmEnvironment {
         // Индексы для дерева объектов вверху слева
-        private const int TABLES_INDEX = 0,
-                          SCHEMES_INDEX = 1,
+        private const int SCHEMES_INDEX = 0,
+                          TABLES_INDEX = 1,
                           FUNCS_INDEX = 2;
 
         /// <summary>
@@ -237,14 +237,14 @@ namespace SpmGuiExe {
             P.boxObjects.Initialize(this);
 
             foreach (PartitionScheme scheme in Db.Schemes.Values) {
-                P.boxObjects.AddObject(null, scheme, true, TABLES_INDEX);
+                P.boxObjects.AddObject(null, scheme, true, SCHEMES_INDEX);
             }
 
             foreach (DbTable table in Db.Tables.Values) {
                 // Non-partitioned tables never appear in the tree.
                 if (table.Partitioned) {
                     P.boxObjects.AddObject(table.PartitionScheme, table,
-                        false, SCHEMES_INDEX);
+                        false, TABLES_INDEX);
                 }
             }
 

@@ -43,7 +43,7 @@ namespace SpmGuiExe {
 
         private System.Windows.Forms.GroupBox boxTargetPartition;
         private System.Windows.Forms.Label textLowerBound;
-        private System.Windows.Forms.Label labelUpperLower;
+        private System.Windows.Forms.Label labelLowerBound;
         private System.Windows.Forms.CheckBox checkSplitTargetPartition;
         private System.Windows.Forms.Label textUpperBound;
         private System.Windows.Forms.Label labelUpperBound; 
@@ -174,7 +174,7 @@ namespace SpmGuiExe {
             this.textUpperBound = new System.Windows.Forms.Label();
             this.labelUpperBound = new System.Windows.Forms.Label();
             this.textLowerBound = new System.Windows.Forms.Label();
-            this.labelUpperLower = new System.Windows.Forms.Label();
+            this.labelLowerBound = new System.Windows.Forms.Label();
             this.labelSelectTable = new System.Windows.Forms.Label();
             this.panelPartitions.SuspendLayout();
             this.panelHowDetach.SuspendLayout();
@@ -456,7 +456,7 @@ namespace SpmGuiExe {
             this.boxTargetPartition.Controls.Add(this.textUpperBound);
             this.boxTargetPartition.Controls.Add(this.labelUpperBound);
             this.boxTargetPartition.Controls.Add(this.textLowerBound);
-            this.boxTargetPartition.Controls.Add(this.labelUpperLower);
+            this.boxTargetPartition.Controls.Add(this.labelLowerBound);
             this.boxTargetPartition.Location = new System.Drawing.Point(30, 145);
             this.boxTargetPartition.Name = "boxTargetPartition";
             this.boxTargetPartition.Size = new System.Drawing.Size(355, 60);
@@ -491,14 +491,14 @@ namespace SpmGuiExe {
             this.textLowerBound.TabIndex = 6;
             this.textLowerBound.Text = "(unknown)";
             // 
-            // labelUpperLower
+            // labelLowerBound
             // 
-            this.labelUpperLower.AutoSize = true;
-            this.labelUpperLower.Location = new System.Drawing.Point(9, 17);
-            this.labelUpperLower.Name = "labelUpperLower";
-            this.labelUpperLower.Size = new System.Drawing.Size(89, 13);
-            this.labelUpperLower.TabIndex = 5;
-            this.labelUpperLower.Text = "Lower boundary:";
+            this.labelLowerBound.AutoSize = true;
+            this.labelLowerBound.Location = new System.Drawing.Point(9, 17);
+            this.labelLowerBound.Name = "labelLowerBound";
+            this.labelLowerBound.Size = new System.Drawing.Size(89, 13);
+            this.labelLowerBound.TabIndex = 5;
+            this.labelLowerBound.Text = "Lower boundary:";
             // 
             // labelSelectTable
             // 
