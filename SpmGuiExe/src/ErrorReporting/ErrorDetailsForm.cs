@@ -364,14 +364,14 @@ namespace ErrorReporting {
         private void buttonOK_Click(object sender, EventArgs e) {
             DialogResult = DialogResult.OK;
             if (CanSendReport) {
-                var sender1 = new ErrorSender();
+                var errorSender = new ErrorSender();
                 var message = new ErrorMessage(Exception);
                 message.UserComment = UserComment;
                 message.UserName = UserName;
                 message.UserEmail = UserMail;
                 message.ObjDefinition = ObjDescription;
                 message.Script = CurrentScript;
-                using (var f = new SendingForm(sender1, message)) {
+                using (var f = new SendingForm(errorSender, message)) {
                     f.ShowDialog();
                 }
             }

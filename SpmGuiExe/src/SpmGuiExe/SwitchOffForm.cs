@@ -934,11 +934,11 @@ namespace SpmGuiExe {
 		}
 
 		private void LoadPartitionedTables() {
-			List<DbTable> users = new List<DbTable>();
+			List<DbTable> tables = new List<DbTable>();
 
 			foreach (DbTable t in Db.Tables.Values) {
 				if (t.Partitioned && t != Table && t.PartitioningColumn.IsParametersEqual(Table.PartitioningColumn)) {
-					users.Add(t);
+					tables.Add(t);
 				}
 			}
 
@@ -947,8 +947,8 @@ namespace SpmGuiExe {
 
 			listPrtTables.EndInit();
 
-			for(int i = 0; i < users.Count; i++) {
-			    DbTable table = users[i];
+			for(int i = 0; i < tables.Count; i++) {
+			    DbTable table = tables[i];
 			    
 			    listPrtTables.AddRow(
 			        table.FullName,
@@ -957,7 +957,7 @@ namespace SpmGuiExe {
 			    );
 			}
 
-            if (users.Count > 0) {
+            if (tables.Count > 0) {
                 listPrtTables.CurrentRow = 0;
             } else {
                 listPrtTables.CurrentRow = -1;

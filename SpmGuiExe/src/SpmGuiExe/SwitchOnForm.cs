@@ -32,7 +32,7 @@ namespace SpmGuiExe
 
 		public int PartitionID;
 
-		private bool _NeedCreateTemplate;
+		private bool _NeedStagingTable;
 
 		private WizardStep _Step;
 
@@ -94,7 +94,7 @@ namespace SpmGuiExe
 
 		public bool NeedStagingTable
 		{
-			get { return _NeedCreateTemplate; }
+			get { return _NeedStagingTable; }
 		}
 
 		protected override void FocusFirstElement()
@@ -195,14 +195,14 @@ namespace SpmGuiExe
 			PartitionInfo pi;
 			// Partition ranges and filegroups come from the scheme at the same index i as the
 			// partition.
-			PartitionScheme fgs = (PartitionScheme)TargetTable.Space;
+			PartitionScheme scheme = (PartitionScheme)TargetTable.Space;
 			for (int i = 0; i < TargetTable.Partitions.Count;i++)
 			{
 				pi = TargetTable.Partitions[i];
 				items[i] = new ListViewItem(new string[] {
 					(i+1).ToString(),
-					fgs.GetRange(i),
-					fgs.Filegroups[i],
+					scheme.GetRange(i),
+					scheme.Filegroups[i],
 					pi.RowsCount.ToString()
 				});
 
@@ -359,7 +359,7 @@ namespace SpmGuiExe
 		{
 			// Closing with DialogResult.None rather than Cancel or OK lets the caller read
 			// NeedStagingTable and go on to create the staging table.
-			_NeedCreateTemplate = true;
+			_NeedStagingTable = true;
 			DialogResult = DialogResult.None;
 			Close();
 		}
