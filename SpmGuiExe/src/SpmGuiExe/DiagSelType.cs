@@ -10,8 +10,6 @@ namespace SpmGuiExe
 	{
 		None,
 		Partition,
-		Bound,
-		// another name for None: nothing of the diagram is selected
-		Other = None
+		Bound
 	}
 }

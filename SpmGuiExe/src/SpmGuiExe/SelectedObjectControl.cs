@@ -441,7 +441,7 @@ namespace SpmGuiExe
 
 		private void SetDetails(TopDbObject dbObject, DiagSelType objType, object obj)
 		{
-			if (obj == null || objType == DiagSelType.Other)
+			if (obj == null || objType == DiagSelType.None)
 			{
 				this.panelRange.Visible = false;
 				this.panelBound.Visible = false;
