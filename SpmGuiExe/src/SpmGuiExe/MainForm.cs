@@ -1125,11 +1125,11 @@ namespace SpmGuiExe
             {
                 // base.WndProc runs after this switch, so BeforeWindowStateChange is called while
                 // the window still has its old state.
-                case 0x0112: //0x0112 = WM_SYSCOMMAND
+                case CommonUI.WinAPI.WM_SYSCOMMAND:
                     IntPtr sm = m.WParam;
                     switch (sm.ToInt32())
                     {
-                        case 0xF030: //0xF030 = SC_MAXIMIZE
+                        case CommonUI.WinAPI.SC_MAXIMIZE:
                         // The system may set the low four bits of the command, for example when
                         // the caption is double-clicked. The code compares whole values, so each
                         // variant is listed.
@@ -1141,7 +1141,7 @@ namespace SpmGuiExe
                                 handlers.BeforeWindowStateChange();
                                 break;
                             }
-                        case 0xF120: //0xF120 = SC_RESTORE
+                        case CommonUI.WinAPI.SC_RESTORE:
                         case 0xF122: //0xF122 = SC_RESTORE variant
                             regOptions.MainFormState.Maximized = false;
                             handlers.BeforeWindowStateChange();
@@ -1152,7 +1152,7 @@ namespace SpmGuiExe
 
                 // This arrives once when a drag or resize ends, not on every size step. The size
                 // is saved and the layout recalculated once per user resize.
-                case 0x0232: //0x0232 = WM_EXITSIZEMOVE
+                case CommonUI.WinAPI.WM_EXITSIZEMOVE:
                     {
                         regOptions.MainFormState.Width = Width;
                         regOptions.MainFormState.Height = Height;

@@ -22,7 +22,7 @@ namespace SpmGuiExe
 		public bool PreFilterMessage(ref Message m)
 		{
 			// WM_XBUTTONUP was sent then.
-			if (m.Msg == 0x020C)
+			if (m.Msg == CommonUI.WinAPI.WM_XBUTTONUP)
 			{
 				if (CommonUI.WinAPI.GetForegroundWindow() != this.MainForm.Handle)
 					return false;

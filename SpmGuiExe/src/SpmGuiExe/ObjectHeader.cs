@@ -131,7 +131,7 @@ namespace SpmGuiExe
 			l.AutoSize = true;
 			l.Text = description;
 
-			l.ForeColor = Color.FromArgb(79, 78, 89);
+			l.ForeColor = Painting.Colors.ForeGray;
 			l.BackColor = Color.Transparent;
 
 			this.labelsDesc.Add(l);

@@ -327,7 +327,7 @@ namespace SpmGuiExe
 
 		private void box_KeyUp(object sender, KeyEventArgs e)
 		{
-			if (e.KeyValue == 93) // context menu key
+			if (e.KeyCode == Keys.Apps) // context menu key
 			{
 				EntitiesContainer box = (EntitiesContainer) sender;
 				Point pt = box.GetContextMenuPoint();

@@ -226,9 +226,9 @@ namespace SpmGuiExe
     
     internal void list_KeyDown(object sender, KeyEventArgs e)
     {
-      // Key value 93 is the context menu key; the menu is placed just below the current row, 5
-      // pixels inside the grid's left edge.
-      if (e.KeyValue == 93)
+      // Apps is the context menu key; the menu is placed just below the current row, 5 pixels
+      // inside the grid's left edge.
+      if (e.KeyCode == Keys.Apps)
       {
         yoGrid g = (yoGrid)sender;
         // The column and index grids have no partition commands, so no menu is shown for them.
