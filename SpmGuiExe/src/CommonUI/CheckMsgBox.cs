@@ -188,14 +188,12 @@ internal class CheckMsgBox : System.Windows.Forms.Form {
 		CharacterRange [] cr = {new CharacterRange (0, value.Length)};
 		StringFormat strFmt = new StringFormat ();
 		strFmt.SetMeasurableCharacterRanges (cr);
-		Region [] rgn = new Region [1];
-		rgn = g.MeasureCharacterRanges (labelText.Text, labelText.Font, new Rectangle (0, 0, labelText.Width, 2000), strFmt);
+		Region [] rgn = g.MeasureCharacterRanges (labelText.Text, labelText.Font, new Rectangle (0, 0, labelText.Width, 2000), strFmt);
 		RectangleF rect = rgn [0].GetBounds (g);
 		rgn [0].Dispose ();
 		strFmt.Dispose ();
 		g.Dispose ();
-		float a = rect.Height;
-		int h = (int) Math.Round (a);
+		int h = (int) Math.Round (rect.Height);
 		StringHeight = h;
 		// The label grows only when the measured text comes within 10 pixels of its 57-pixel
 		// height; a measured 60 gives a label of 80 and a form of 150.

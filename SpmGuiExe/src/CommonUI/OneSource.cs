@@ -414,7 +414,7 @@ namespace CommonUI
                 gr = Graphics.FromHwnd(this.Handle);
             }
 
-            float w = (float)gr.MeasureString(long_string, combo.Font).Width;
+            float w = gr.MeasureString(long_string, combo.Font).Width;
             int dw;
             // Leaves room for the scrollbar when the list scrolls. For example, with 25 items, a
             // 150 px widest name and a 135 px combo, DropDownWidth becomes 170.

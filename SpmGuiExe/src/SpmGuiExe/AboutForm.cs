@@ -239,8 +239,7 @@ namespace SpmGuiExe
 		private void AdjustForm()
 		{
 			Text = "About " + ApplicationInfo.ProductName;
-			labelVersion.Text =
-				labelVersion.Text = "Version " + ApplicationInfo.Version;
+			labelVersion.Text = "Version " + ApplicationInfo.Version;
 
 			// A license counts as present only when CustomerCompany is non-null and non-empty.
 			var licPresent = ApplicationInfo.CustomerCompany != null	// If license info not initialized in build

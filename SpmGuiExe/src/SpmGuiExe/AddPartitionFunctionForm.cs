@@ -416,12 +416,12 @@ namespace SpmGuiExe
 			}
 
 			// Relies on the enum values being consecutive.
-			this.Step = (WizardStep)this.Step + 1;
+			this.Step = this.Step + 1;
 		}
 
 		private void buttonBack_Click( object sender, EventArgs e )
 		{
-			this.Step = (WizardStep)this.Step - 1;
+			this.Step = this.Step - 1;
 		}
 
 		public PartitionFunction GetFunction()
@@ -443,8 +443,7 @@ namespace SpmGuiExe
 
 			if (this.textName.Text.Trim().Length == 0)
 			{
-				String message = "Specify partition function name.";
-				MessageBox.Show(message, ApplicationInfo.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+				MessageBox.Show("Specify partition function name.", ApplicationInfo.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				this.textName.Focus();
 				e.Cancel = true;
 			}

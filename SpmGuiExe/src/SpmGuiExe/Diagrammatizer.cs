@@ -182,7 +182,7 @@ namespace SpmGuiExe
         {
             if (reflector != null && reflector.BackImage != null)
             {
-                BackgroundImage = (Image)reflector.BackImage;
+                BackgroundImage = reflector.BackImage;
                 // reset is passed on to the container's SetSize unchanged.
                 Size = BackgroundImage.Size;
                 ((ScrollableContainer)Parent).SetSize(Size, reset);

@@ -102,9 +102,8 @@ namespace SpmGuiExe
             try
             {
                 InitializeComponent();
-                var pX = AutoScaleDimensions.Width;
                 // For example, a width of 120 gives a factor of 1.25, and 96 gives 1.0.
-                Painting.ScaleFactor = (decimal)(pX / 96f);
+                Painting.ScaleFactor = (decimal)(AutoScaleDimensions.Width / 96f);
 
                 Text = ApplicationInfo.ProductName;
                 menuDrawing = new MenuDrawing(menuImages, this);
@@ -1126,8 +1125,7 @@ namespace SpmGuiExe
                 // base.WndProc runs after this switch, so BeforeWindowStateChange is called while
                 // the window still has its old state.
                 case CommonUI.WinAPI.WM_SYSCOMMAND:
-                    IntPtr sm = m.WParam;
-                    switch (sm.ToInt32())
+                    switch (m.WParam.ToInt32())
                     {
                         case CommonUI.WinAPI.SC_MAXIMIZE:
                         // The system may set the low four bits of the command, for example when
@@ -1218,7 +1216,7 @@ namespace SpmGuiExe
             // case nothing is saved.
             if (regOptions == null) { return; }
             regOptions.TopHeight = panelTop.Height;
-            regOptions.ObjectTreeWidth = boxObjects.Width; ;
+            regOptions.ObjectTreeWidth = boxObjects.Width;
             regOptions.SaveData();
             Env.SaveOptions();
         }
@@ -1379,16 +1377,16 @@ namespace SpmGuiExe
         /// </summary>
         internal void ShowList(yoGrid grid)
         {
-            foreach (var p in panelListBody.Controls)
+            foreach (Control p in panelListBody.Controls)
             {
                 if (p == grid)
                 {
-                    ((Control)p).Visible = true;
-                    ((Control)p).BringToFront();
+                    p.Visible = true;
+                    p.BringToFront();
                 }
                 else
                 {
-                    ((Control)p).Visible = false;
+                    p.Visible = false;
                 }
             }
         }

@@ -83,7 +83,7 @@ namespace SpmGuiExe
 		{
 			EntitiesContainer box;
 			// Clicking a header focuses its box, which runs box_Enter and activates that header.
-			if (sender == (object)headerFunctions)
+			if (sender == headerFunctions)
 				box = boxFunctions;
 			else
 				box = boxTables;
@@ -92,7 +92,7 @@ namespace SpmGuiExe
 
 		private void box_Leave(object sender, EventArgs e)
 		{
-			if (sender == (object)boxFunctions)
+			if (sender == boxFunctions)
 				headerFunctions.SetActivity(false);
 			else
 				headerTables.SetActivity(false);
@@ -100,7 +100,7 @@ namespace SpmGuiExe
 
 		private void box_MouseDown(object sender, MouseEventArgs e)
 		{
-			IsFuncsFocused = sender == (object)boxFunctions;
+			IsFuncsFocused = sender == boxFunctions;
 			// Only the active box is a tab stop, so tabbing into the control lands on the box last
 			// used.
 			boxFunctions.TabStop = IsFuncsFocused;
@@ -303,14 +303,14 @@ namespace SpmGuiExe
 			// Moving past the lower edge of the tables box selects the first function. Moving past
 			// the upper edge of the functions box selects the last table. Other edges raise
 			// nothing.
-			if (sender == (object)boxTables && e.Neighbor == Neighbor.Lower)
+			if (sender == boxTables && e.Neighbor == Neighbor.Lower)
 			{
 				RaiseAfterSelect = false;
 				boxFunctions.MoveHome();
 				boxFunctions.Focus();
 				RaiseAfterSelect = true;
 			}
-			else if (sender == (object)boxFunctions && e.Neighbor == Neighbor.Upper)
+			else if (sender == boxFunctions && e.Neighbor == Neighbor.Upper)
 			{
 				RaiseAfterSelect = false;
 				boxTables.MoveEnd();
@@ -398,7 +398,7 @@ namespace SpmGuiExe
 
 		private void box_Enter(object sender, System.EventArgs e)
 		{
-			IsFuncsFocused = sender == (object)boxFunctions;
+			IsFuncsFocused = sender == boxFunctions;
 			boxFunctions.TabStop = IsFuncsFocused;
 			boxTables.TabStop = IsFuncsFocused == false;
 			boxTables.HideSelection = IsFuncsFocused;

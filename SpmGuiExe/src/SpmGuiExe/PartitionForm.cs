@@ -1174,7 +1174,6 @@ namespace SpmGuiExe
       IndexEnables[e.Index] = e.NewValue==CheckState.Checked;
       if (listIndexes.Items[e.Index].Selected)
       {
-        DbIndex index = Indexes[e.Index];
         ctrlIndexes.Enabled = e.NewValue==CheckState.Checked;
       }
     }
@@ -1259,8 +1258,7 @@ namespace SpmGuiExe
     #region User interface
     private void labelIndexesPage_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
     {
-      string topic = "PartitionWizard/pwIndexes.htm";
-      CommonUI.HelpInvoker.Inst.ShowHelpTopic(topic);
+      CommonUI.HelpInvoker.Inst.ShowHelpTopic("PartitionWizard/pwIndexes.htm");
     }
 
     private void DisplayStep()

@@ -837,7 +837,7 @@ namespace SpmGuiExe {
 		private void IncStep() {
 			switch (Step) {
 				default:
-					Step = (WizardStep)((int)Step + 1);
+					Step = Step + 1;
 					break;
 			}
 		}
@@ -885,7 +885,7 @@ namespace SpmGuiExe {
 		private void buttonBack_Click(object sender, EventArgs e) {
 			switch (Step) {
 				default:
-					Step = (WizardStep)((int)Step - 1);
+					Step = Step - 1;
 					break;
 			}
 

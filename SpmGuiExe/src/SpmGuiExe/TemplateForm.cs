@@ -79,8 +79,7 @@ namespace SpmGuiExe
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            SizeF factor = CurrentAutoScaleDimensions;
-            Console.WriteLine(factor.Width);
+            Console.WriteLine(CurrentAutoScaleDimensions.Width);
             Console.WriteLine(CurrentAutoScaleDimensions.Height);
             base.OnPaint(e);
             Graphics g = e.Graphics;

@@ -177,7 +177,6 @@ namespace SpmGuiExe
   {
     P.panelTabs.Visible = (oCurrent != null);
 
-    bool bPopulateLab = Env.RaiseAfterSelect;
     P.tabsTable.Visible = (oCurrent is DbTable);
     P.tabsFunction.Visible = (oCurrent is PartitionFunction);
     P.tabsScheme.Visible = (oCurrent is PartitionScheme);
@@ -383,15 +382,15 @@ namespace SpmGuiExe
       // is ignored.
       if (P.textSummary.ClickedObjectType == typeof(DbTable))
       {
-        tdb = (TopDbObject) Env.Db.Tables[name];
+        tdb = Env.Db.Tables[name];
       }
       else if (P.textSummary.ClickedObjectType == typeof(PartitionFunction))
       {
-        tdb = (TopDbObject) Env.Db.Functions[name];
+        tdb = Env.Db.Functions[name];
       }
       else if (P.textSummary.ClickedObjectType == typeof(PartitionScheme))
       {
-        tdb = (TopDbObject) Env.Db.Schemes[name];
+        tdb = Env.Db.Schemes[name];
       }
       else return;
 
