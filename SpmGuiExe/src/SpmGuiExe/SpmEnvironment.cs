@@ -155,7 +155,7 @@ namespace SpmGuiExe {
 
             // Suppress the tree's selection handler while the tree is rebuilt and cleared, so it
             // does not react to nodes that belong to the previous load. It is switched back on
-            // before line 155, so reselecting the remembered object fires the handler as usual.
+            // before ShowDbObject below, so reselecting the remembered object works as usual.
             RaiseAfterSelect = false;  // Приостонавливаем обработчик выделения объектов из дерева
 
             DisplayTree();  // Пересоздаем дерево заново

@@ -68,9 +68,6 @@ namespace SpmGuiExe
 		}
 
 		/// <summary>
-		/// Clean up any resources being used.
-		/// </summary>
-		/// <summary>
 		/// F1 raises HelpRequested here: Mono's X11 driver sends no WM_HELP for it.
 		/// </summary>
 		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
@@ -83,6 +80,9 @@ namespace SpmGuiExe
 			return base.ProcessCmdKey(ref msg, keyData);
 		}
 
+		/// <summary>
+		/// Clean up any resources being used.
+		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
 			if( disposing )
