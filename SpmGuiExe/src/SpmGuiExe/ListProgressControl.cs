@@ -89,13 +89,13 @@ namespace SpmGuiExe
 
         public void UpdateOperationStatus(PartitionerEvent ev, OperationState state)
         {
-            var num = (int)ev;
+            var row = (int)ev;
 
             // Events with no matching row are ignored.
-            if (num < 0 || num >= labels.Length)
+            if (row < 0 || row >= labels.Length)
                 return;
 
-            states[num] = state;
+            states[row] = state;
             // Ready maps to image 0 and the next two states to 1 and 2. For example, Ready + 2
             // gives index 2. Any state outside that range clears the icon.
             var index = (int)state - (int)OperationState.Ready;
@@ -104,9 +104,9 @@ namespace SpmGuiExe
                 index = -1;
 
             if (index < 0)
-                icons[num].Image = null;
+                icons[row].Image = null;
             else
-                icons[num].Image = stateImages.Images[index];
+                icons[row].Image = stateImages.Images[index];
         }
 
         /// <summary>
