@@ -54,7 +54,7 @@ namespace ErrorReporting {
         /// </summary>
         internal ErrorDetailsForm(ErrorMessage message) : this(false, message.Exception) {
             ErrorInfoText = message.ErrorToString();
-            EnvInfoText = ErrorMessage.EnviromentInfo;
+            EnvInfoText = ErrorMessage.EnvironmentInfo;
 
             tree.BeginUpdate();
             // The tree font is bold, and NodeFont is reset to the form's regular font, so only
@@ -77,7 +77,7 @@ namespace ErrorReporting {
         }
 
         internal ErrorDetailsForm(SqlErrorInfo errorInfo) : this(true, errorInfo == null ? null : errorInfo.Exception) {
-            EnvInfoText = ErrorMessage.EnviromentInfo;
+            EnvInfoText = ErrorMessage.EnvironmentInfo;
             if (errorInfo != null) {
                 CurrentScript = errorInfo.Script;
                 ErrorInfoText = errorInfo.ExceptionDetails;
@@ -364,14 +364,14 @@ namespace ErrorReporting {
         private void buttonOK_Click(object sender, EventArgs e) {
             DialogResult = DialogResult.OK;
             if (CanSendReport) {
-                var sender1 = new ErrorSender();
+                var errorSender = new ErrorSender();
                 var message = new ErrorMessage(Exception);
                 message.UserComment = UserComment;
                 message.UserName = UserName;
                 message.UserEmail = UserMail;
                 message.ObjDefinition = ObjDescription;
                 message.Script = CurrentScript;
-                using (var f = new SendingForm(sender1, message)) {
+                using (var f = new SendingForm(errorSender, message)) {
                     f.ShowDialog();
                 }
             }

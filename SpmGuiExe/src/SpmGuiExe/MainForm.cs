@@ -102,9 +102,8 @@ namespace SpmGuiExe
             try
             {
                 InitializeComponent();
-                var pX = AutoScaleDimensions.Width;
                 // For example, a width of 120 gives a factor of 1.25, and 96 gives 1.0.
-                Painting.ScaleFactor = (decimal)(pX / 96f);
+                Painting.ScaleFactor = (decimal)(AutoScaleDimensions.Width / 96f);
 
                 Text = ApplicationInfo.ProductName;
                 menuDrawing = new MenuDrawing(menuImages, this);
@@ -118,7 +117,7 @@ namespace SpmGuiExe
                 CreateGridIndexes();
 
                 // Diagrammatizer is readonly, so it can only be assigned in the constructor. It
-                // must be set before LinkHanders subscribes to its MouseUp and Changed events.
+                // must be set before LinkHandlers subscribes to its MouseUp and Changed events.
                 Diagrammatizer = diagramPanel.diagrammatizer;
 
                 // Saved options are applied before w and h, so a command-line size wins over the
@@ -134,17 +133,17 @@ namespace SpmGuiExe
 
                 Application.AddMessageFilter(new MessageFilter(Env, this));
 
-                // handlers must exist before LinkHanders, because every subscription there reads a
+                // handlers must exist before LinkHandlers, because every subscription there reads a
                 // member of it.
                 handlers = new WinHandlers(this, Env);
                 boxSelectedObj.Initialize(Env);
 
                 boxObjects.SetContextMenu(popupTree);
 
-                LinkHanders();
+                LinkHandlers();
 
                 // The disconnected state is set last, after every handler is attached.
-                Env.UiStater.State = UiState.DisConnected;
+                Env.StateChanger.State = UiState.DisConnected;
             }
             catch (Exception ex)
             {
@@ -969,7 +968,7 @@ namespace SpmGuiExe
             this.PerformLayout();
         }
 
-        private void LinkHanders()
+        private void LinkHandlers()
         {
             Load += this.MainForm_Load;
             Closed += this.MainForm_Closed;
@@ -1125,11 +1124,10 @@ namespace SpmGuiExe
             {
                 // base.WndProc runs after this switch, so BeforeWindowStateChange is called while
                 // the window still has its old state.
-                case 0x0112: //0x0112 = WM_SYSCOMMAND
-                    IntPtr sm = m.WParam;
-                    switch (sm.ToInt32())
+                case CommonUI.WinAPI.WM_SYSCOMMAND:
+                    switch (m.WParam.ToInt32())
                     {
-                        case 0xF030: //0xF030 = SC_MAXIMIZE
+                        case CommonUI.WinAPI.SC_MAXIMIZE:
                         // The system may set the low four bits of the command, for example when
                         // the caption is double-clicked. The code compares whole values, so each
                         // variant is listed.
@@ -1141,7 +1139,7 @@ namespace SpmGuiExe
                                 handlers.BeforeWindowStateChange();
                                 break;
                             }
-                        case 0xF120: //0xF120 = SC_RESTORE
+                        case CommonUI.WinAPI.SC_RESTORE:
                         case 0xF122: //0xF122 = SC_RESTORE variant
                             regOptions.MainFormState.Maximized = false;
                             handlers.BeforeWindowStateChange();
@@ -1152,7 +1150,7 @@ namespace SpmGuiExe
 
                 // This arrives once when a drag or resize ends, not on every size step. The size
                 // is saved and the layout recalculated once per user resize.
-                case 0x0232: //0x0232 = WM_EXITSIZEMOVE
+                case CommonUI.WinAPI.WM_EXITSIZEMOVE:
                     {
                         regOptions.MainFormState.Width = Width;
                         regOptions.MainFormState.Height = Height;
@@ -1218,7 +1216,7 @@ namespace SpmGuiExe
             // case nothing is saved.
             if (regOptions == null) { return; }
             regOptions.TopHeight = panelTop.Height;
-            regOptions.ObjectTreeWidth = boxObjects.Width; ;
+            regOptions.ObjectTreeWidth = boxObjects.Width;
             regOptions.SaveData();
             Env.SaveOptions();
         }
@@ -1379,16 +1377,16 @@ namespace SpmGuiExe
         /// </summary>
         internal void ShowList(yoGrid grid)
         {
-            foreach (var p in panelListBody.Controls)
+            foreach (Control p in panelListBody.Controls)
             {
                 if (p == grid)
                 {
-                    ((Control)p).Visible = true;
-                    ((Control)p).BringToFront();
+                    p.Visible = true;
+                    p.BringToFront();
                 }
                 else
                 {
-                    ((Control)p).Visible = false;
+                    p.Visible = false;
                 }
             }
         }

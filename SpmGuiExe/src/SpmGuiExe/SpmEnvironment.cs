@@ -8,14 +8,14 @@ namespace SpmGuiExe {
     /// </summary>
     internal class SpmEnvironment {
         // Индексы для дерева объектов вверху слева
-        private const int TABLES_INDEX = 0,
-                          SCHEMES_INDEX = 1,
+        private const int SCHEMES_INDEX = 0,
+                          TABLES_INDEX = 1,
                           FUNCS_INDEX = 2;
 
         /// <summary>
         /// Менеджер состояний окна, хранит текущее состояние, и производит различные действия, связанные с этим
         /// </summary>
-        public UiStateChanger UiStater;
+        public UiStateChanger StateChanger;
 
         // Инструмент для загрузки и сохранения опций приложения
         private readonly OptionsLoader optionsLoader; 
@@ -52,7 +52,7 @@ namespace SpmGuiExe {
 
             optionsLoader = new OptionsLoader();
 
-            UiStater = new UiStateChanger(mainForm, this);
+            StateChanger = new UiStateChanger(mainForm, this);
         }
 
 
@@ -81,7 +81,7 @@ namespace SpmGuiExe {
             // Не получилось подключиться
             if (sei != null) {
                 SqlErrorForm.Show(P, sei, string.Empty);
-                UiStater.State = UiState.DisConnected;
+                StateChanger.State = UiState.DisConnected;
                 return;
             }
             ConnectForm.SaveServer(ci);
@@ -91,7 +91,7 @@ namespace SpmGuiExe {
                 SqlErrorForm.Show(P, Db.SqlError, "There was an error while retrieving data from the database");
                 // Если по какой-то причине не получилось считать данные из базы (например, закрыли), 
                 // то необходимо отключиться 
-                UiStater.State = UiState.DisConnected; 
+                StateChanger.State = UiState.DisConnected; 
                 return;
             }
 
@@ -118,7 +118,7 @@ namespace SpmGuiExe {
             P.Diagrammatizer.SetObject(null, Db);
 
             // Перешли в состояние "Подключенно"
-            UiStater.State = UiState.Connected;
+            StateChanger.State = UiState.Connected;
 
             P.ShowTabPanel(null);
         }
@@ -129,7 +129,7 @@ namespace SpmGuiExe {
         public void Disconnect() {
             Db.Close();
             // Перешли в состояние "Отключенно"
-            UiStater.State = UiState.DisConnected;
+            StateChanger.State = UiState.DisConnected;
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace SpmGuiExe {
             // Обновляем информацию
            if (!Db.RetrieveInfo()) {
                SqlErrorForm.Show(P, Db.SqlError, "There was an error while updating the project");
-               UiStater.State = UiState.DisConnected; 
+               StateChanger.State = UiState.DisConnected; 
                return;
             }
 
@@ -155,7 +155,7 @@ namespace SpmGuiExe {
 
             // Suppress the tree's selection handler while the tree is rebuilt and cleared, so it
             // does not react to nodes that belong to the previous load. It is switched back on
-            // before line 155, so reselecting the remembered object fires the handler as usual.
+            // before ShowDbObject below, so reselecting the remembered object works as usual.
             RaiseAfterSelect = false;  // Приостонавливаем обработчик выделения объектов из дерева
 
             DisplayTree();  // Пересоздаем дерево заново
@@ -178,7 +178,7 @@ namespace SpmGuiExe {
         /// <summary>
         /// Добавить функцию секционирования
         /// </summary>
-        public void AddPartionFunction() {
+        public void AddPartitionFunction() {
             using (AddPartitionFunctionForm apff = new AddPartitionFunctionForm(Db)) {
 
                 if (apff.ShowDialog() != DialogResult.OK)
@@ -205,7 +205,7 @@ namespace SpmGuiExe {
         /// <summary>
         /// Добавить схему секционирования
         /// </summary>
-        public void AddPartionScheme() {
+        public void AddPartitionScheme() {
             using (AddPartitionSchemeForm apsf = new AddPartitionSchemeForm(Db)) {
 
                 if (apsf.ShowDialog() != DialogResult.OK)
@@ -237,14 +237,14 @@ namespace SpmGuiExe {
             P.boxObjects.Initialize(this);
 
             foreach (PartitionScheme scheme in Db.Schemes.Values) {
-                P.boxObjects.AddObject(null, scheme, true, TABLES_INDEX);
+                P.boxObjects.AddObject(null, scheme, true, SCHEMES_INDEX);
             }
 
             foreach (DbTable table in Db.Tables.Values) {
                 // Non-partitioned tables never appear in the tree.
                 if (table.Partitioned) {
                     P.boxObjects.AddObject(table.PartitionScheme, table,
-                        false, SCHEMES_INDEX);
+                        false, TABLES_INDEX);
                 }
             }
 

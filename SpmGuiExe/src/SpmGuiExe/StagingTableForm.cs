@@ -51,7 +51,7 @@ namespace SpmGuiExe
 			// only when creation succeeds.
 			AcceptButton = buttonOK;
 			CancelButton = buttonCancel;
-			LinkHanders();
+			LinkHandlers();
 
 			labelDescription.Text = 
 				string.Format("The new table will have the same structure as the {0} table. "
@@ -68,9 +68,6 @@ namespace SpmGuiExe
 		}
 
 		/// <summary>
-		/// Clean up any resources being used.
-		/// </summary>
-		/// <summary>
 		/// F1 raises HelpRequested here: Mono's X11 driver sends no WM_HELP for it.
 		/// </summary>
 		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
@@ -83,6 +80,9 @@ namespace SpmGuiExe
 			return base.ProcessCmdKey(ref msg, keyData);
 		}
 
+		/// <summary>
+		/// Clean up any resources being used.
+		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
 			if( disposing )
@@ -185,7 +185,7 @@ namespace SpmGuiExe
 
 		}
 
-		private void LinkHanders()
+		private void LinkHandlers()
 		{
 			buttonOK.Click += new EventHandler(buttonOK_Click);
 			HelpRequested += new HelpEventHandler(Form_HelpRequested);

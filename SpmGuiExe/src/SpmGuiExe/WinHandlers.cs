@@ -52,12 +52,12 @@ namespace SpmGuiExe
 
     internal void menuActionsAddFunction_Click(object sender, System.EventArgs e)
     {
-      Env.AddPartionFunction();
+      Env.AddPartitionFunction();
     }
 
     internal void menuActionsAddScheme_Click(object sender, System.EventArgs e)
     {
-      Env.AddPartionScheme();
+      Env.AddPartitionScheme();
     }
 
     internal void menuActionsPartitionTable_Click(object sender, System.EventArgs e)
@@ -177,7 +177,6 @@ namespace SpmGuiExe
   {
     P.panelTabs.Visible = (oCurrent != null);
 
-    bool bPopulateLab = Env.RaiseAfterSelect;
     P.tabsTable.Visible = (oCurrent is DbTable);
     P.tabsFunction.Visible = (oCurrent is PartitionFunction);
     P.tabsScheme.Visible = (oCurrent is PartitionScheme);
@@ -226,9 +225,9 @@ namespace SpmGuiExe
     
     internal void list_KeyDown(object sender, KeyEventArgs e)
     {
-      // Key value 93 is the context menu key; the menu is placed just below the current row, 5
-      // pixels inside the grid's left edge.
-      if (e.KeyValue == 93)
+      // Apps is the context menu key; the menu is placed just below the current row, 5 pixels
+      // inside the grid's left edge.
+      if (e.KeyCode == Keys.Apps)
       {
         yoGrid g = (yoGrid)sender;
         // The column and index grids have no partition commands, so no menu is shown for them.
@@ -383,15 +382,15 @@ namespace SpmGuiExe
       // is ignored.
       if (P.textSummary.ClickedObjectType == typeof(DbTable))
       {
-        tdb = (TopDbObject) Env.Db.Tables[name];
+        tdb = Env.Db.Tables[name];
       }
       else if (P.textSummary.ClickedObjectType == typeof(PartitionFunction))
       {
-        tdb = (TopDbObject) Env.Db.Functions[name];
+        tdb = Env.Db.Functions[name];
       }
       else if (P.textSummary.ClickedObjectType == typeof(PartitionScheme))
       {
-        tdb = (TopDbObject) Env.Db.Schemes[name];
+        tdb = Env.Db.Schemes[name];
       }
       else return;
 

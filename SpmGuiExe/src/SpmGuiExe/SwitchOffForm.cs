@@ -43,7 +43,7 @@ namespace SpmGuiExe {
 
         private System.Windows.Forms.GroupBox boxTargetPartition;
         private System.Windows.Forms.Label textLowerBound;
-        private System.Windows.Forms.Label labelUpperLower;
+        private System.Windows.Forms.Label labelLowerBound;
         private System.Windows.Forms.CheckBox checkSplitTargetPartition;
         private System.Windows.Forms.Label textUpperBound;
         private System.Windows.Forms.Label labelUpperBound; 
@@ -107,7 +107,7 @@ namespace SpmGuiExe {
             this.panels = new Panel[] { panelPartitions, panelHowDetach, panelPartitionedTables };
 
 			labelSelectPartition.Text = string.Format("Partitions in the {0} table", table.FullName);
-            LoadPartitons();
+            LoadPartitions();
             LoadPartitionedTables();
 
             if (SourcePartitionID >= 0 && SourcePartitionID < Table.Partitions.Count && Table.Partitions[SourcePartitionID].RowsCount > 0) {
@@ -174,7 +174,7 @@ namespace SpmGuiExe {
             this.textUpperBound = new System.Windows.Forms.Label();
             this.labelUpperBound = new System.Windows.Forms.Label();
             this.textLowerBound = new System.Windows.Forms.Label();
-            this.labelUpperLower = new System.Windows.Forms.Label();
+            this.labelLowerBound = new System.Windows.Forms.Label();
             this.labelSelectTable = new System.Windows.Forms.Label();
             this.panelPartitions.SuspendLayout();
             this.panelHowDetach.SuspendLayout();
@@ -456,7 +456,7 @@ namespace SpmGuiExe {
             this.boxTargetPartition.Controls.Add(this.textUpperBound);
             this.boxTargetPartition.Controls.Add(this.labelUpperBound);
             this.boxTargetPartition.Controls.Add(this.textLowerBound);
-            this.boxTargetPartition.Controls.Add(this.labelUpperLower);
+            this.boxTargetPartition.Controls.Add(this.labelLowerBound);
             this.boxTargetPartition.Location = new System.Drawing.Point(30, 145);
             this.boxTargetPartition.Name = "boxTargetPartition";
             this.boxTargetPartition.Size = new System.Drawing.Size(355, 60);
@@ -491,14 +491,14 @@ namespace SpmGuiExe {
             this.textLowerBound.TabIndex = 6;
             this.textLowerBound.Text = "(unknown)";
             // 
-            // labelUpperLower
+            // labelLowerBound
             // 
-            this.labelUpperLower.AutoSize = true;
-            this.labelUpperLower.Location = new System.Drawing.Point(9, 17);
-            this.labelUpperLower.Name = "labelUpperLower";
-            this.labelUpperLower.Size = new System.Drawing.Size(89, 13);
-            this.labelUpperLower.TabIndex = 5;
-            this.labelUpperLower.Text = "Lower boundary:";
+            this.labelLowerBound.AutoSize = true;
+            this.labelLowerBound.Location = new System.Drawing.Point(9, 17);
+            this.labelLowerBound.Name = "labelLowerBound";
+            this.labelLowerBound.Size = new System.Drawing.Size(89, 13);
+            this.labelLowerBound.TabIndex = 5;
+            this.labelLowerBound.Text = "Lower boundary:";
             // 
             // labelSelectTable
             // 
@@ -837,7 +837,7 @@ namespace SpmGuiExe {
 		private void IncStep() {
 			switch (Step) {
 				default:
-					Step = (WizardStep)((int)Step + 1);
+					Step = Step + 1;
 					break;
 			}
 		}
@@ -885,7 +885,7 @@ namespace SpmGuiExe {
 		private void buttonBack_Click(object sender, EventArgs e) {
 			switch (Step) {
 				default:
-					Step = (WizardStep)((int)Step - 1);
+					Step = Step - 1;
 					break;
 			}
 
@@ -907,7 +907,7 @@ namespace SpmGuiExe {
         /// <summary>
         /// Loads partitions info from the table.
         /// </summary>
-        private void LoadPartitons() {
+        private void LoadPartitions() {
             listPartitions.Items.Clear();
 
             Table.GetPartitionsInfo(Db);
@@ -934,11 +934,11 @@ namespace SpmGuiExe {
 		}
 
 		private void LoadPartitionedTables() {
-			List<DbTable> users = new List<DbTable>();
+			List<DbTable> tables = new List<DbTable>();
 
 			foreach (DbTable t in Db.Tables.Values) {
 				if (t.Partitioned && t != Table && t.PartitioningColumn.IsParametersEqual(Table.PartitioningColumn)) {
-					users.Add(t);
+					tables.Add(t);
 				}
 			}
 
@@ -947,8 +947,8 @@ namespace SpmGuiExe {
 
 			listPrtTables.EndInit();
 
-			for(int i = 0; i < users.Count; i++) {
-			    DbTable table = users[i];
+			for(int i = 0; i < tables.Count; i++) {
+			    DbTable table = tables[i];
 			    
 			    listPrtTables.AddRow(
 			        table.FullName,
@@ -957,7 +957,7 @@ namespace SpmGuiExe {
 			    );
 			}
 
-            if (users.Count > 0) {
+            if (tables.Count > 0) {
                 listPrtTables.CurrentRow = 0;
             } else {
                 listPrtTables.CurrentRow = -1;
